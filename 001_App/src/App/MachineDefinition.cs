@@ -1,0 +1,52 @@
+using System.CodeDom.Compiler;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Wavelet_Tracker
+{
+    public enum ParameterType {
+        Continuous,
+        Discrete,
+        Switch,
+        Keyboard,
+        Arrangement,
+        TPDB,
+        BPDM,
+        Unknown
+    }
+	/// <summary>
+	/// Contains extra file data about machines
+	/// </summary>
+	public class MachineDefinition : MachineBase
+    {
+		public string machineFilename;			
+		public string machineCRC;
+		public bool isValid;
+		public string errorString;
+        public CompilerResults machineAssembly;
+        public string typeName;
+
+		public MachineDefinition() : base("Dummy", "Dummy", 0, "DummName") {
+			isValid = false;
+			errorString = "UNKNOWN ERROR";
+		}
+
+		public virtual MachineBase getMachine() {
+			Assembly asbly = machineAssembly.CompiledAssembly;
+			// create instances of synth objects
+			MachineBase mb = (MachineBase)asbly.CreateInstance(typeName, true, BindingFlags.Default, null, new object[]{"TEST!"}, null, null);
+			mb.machineDef = this;
+			return mb;
+		}
+
+		public override string toShortString()
+		{
+			return ""+machineType+" v"+machineVersion;
+		}
+
+		public override string ToString() {
+			if (!isValid) return "FAILED: "+machineFilename;
+			return ToString(false);
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+
+namespace Wavelet_Tracker
+{
+    public class PhoneHome
+    {
+        public static string phoneHome(string message, string defaultReply) {
+            string ret = defaultReply;
+            message = message.Replace("\r", "\\r");
+            message = message.Replace("\n", "\\n");
+
+            try {
+                TcpClient client = new TcpClient("192.168.1.66", 13666);
+                StreamWriter writer = new StreamWriter(client.GetStream());
+                writer.WriteLine(message);
+                writer.Flush();
+                StreamReader reader = new StreamReader(client.GetStream());
+                ret = reader.ReadLine();
+                client.Client.Close();
+                return ret;
+            } catch (Exception) { }
+
+            try {
+                // if we can't connect to the LAN address just try the public host
+                TcpClient client = new TcpClient("phonehome.example", 13666);
+                StreamWriter writer = new StreamWriter(client.GetStream());
+                writer.WriteLine(message);
+                writer.Flush();
+                StreamReader reader = new StreamReader(client.GetStream());
+                ret = reader.ReadLine();
+                client.Client.Close();
+            }
+            catch (Exception) { }
+
+            return ret;
+        }
+    }
+}

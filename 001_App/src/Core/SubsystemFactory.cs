@@ -1,0 +1,5 @@
+namespace Wavelet_Tracker {
+    public abstract class SubsystemFactory {
+        public abstract GUIBase createGUI();
+    }
+}

@@ -1,0 +1,15 @@
+using Gtk;
+using Gdk;
+
+using CoreObjects;
+using Wavelet_Tracker;
+
+namespace Wavelet_Tracker
+{
+	public class WindowsSubsystemFactory : SubsystemFactory
+	{
+		public override GUIBase createGUI() {
+			return new GtkGUI();
+		}
+	}
+}

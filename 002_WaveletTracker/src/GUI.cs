@@ -1,0 +1,15 @@
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+
+
+using DynamicHost;
+
+namespace Wavelet_Tracker
+{
+	public class GUI
+	{
+		public GUI()
+		{
+		}
+	}
+}

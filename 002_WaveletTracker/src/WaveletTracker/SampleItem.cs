@@ -1,0 +1,28 @@
+using Gtk;
+
+namespace Wavelet_Tracker {
+	internal class SampleItem
+	{
+		public int sampleNum;
+		public Sample sample;
+
+		public SampleItem(Sample s, int x){
+			sampleNum = x;
+			sample = s;
+		}
+
+		public override string ToString(){
+			string result = "" + sampleNum;
+			
+			while(result.Length < 3){
+				result = "0"+result;
+			}
+			
+			if(sample != null) {
+				result = result + " -> " + sample.ToString();
+			}
+
+			return result;
+		}
+	}
+}
