@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Gtk;
-using CoreObjects;
 using Wavelet_Tracker;
 
 namespace Wavelet_Tracker
@@ -426,10 +425,10 @@ namespace Wavelet_Tracker
     			    return;
     			}
 	
-    		    CompositionNode rowEvent=new CompositionNode("Track Command");
-    		    rowEvent.setAttribute("Index",ypos);
-    		    rowEvent.setAttribute("Pattern Name", patternName);
-    		    track.addChild(rowEvent);
+    		    CompositionNode newEvent=new CompositionNode("Track Command");
+    		    newEvent.setAttribute("Index",ypos);
+    		    newEvent.setAttribute("Pattern Name", patternName);
+    		    track.addChild(newEvent);
 			}
 		}
 		
@@ -438,7 +437,7 @@ namespace Wavelet_Tracker
 		/// </summary>
 		/// <param name="sender">The object that invoked this event - in this case the tracker view.</param>
 		/// <param name="e">Extra data for the event, containing the track it was changed to.</param>
-		private void arrangementEditor_ColumnChanged (object sender, CoreObjects.ColumnChangedEventArgs e)
+		private void arrangementEditor_ColumnChanged (object sender, ColumnChangedEventArgs e)
 		{
 			string trackTarget=e.column.trackInfo.trackTarget.parameterName;
 			if(trackTarget==null) return;

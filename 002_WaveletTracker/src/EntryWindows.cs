@@ -1,7 +1,6 @@
 using Gtk;
 using Gdk;
 
-using CoreObjects;
 using Wavelet_Tracker;
 
 namespace Wavelet_Tracker

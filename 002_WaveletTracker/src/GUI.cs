@@ -2,7 +2,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 
 
-using DynamicHost;
 
 namespace Wavelet_Tracker
 {

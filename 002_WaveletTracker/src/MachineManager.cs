@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Gtk;
-using CoreObjects;
 using Wavelet_Tracker;
 
 namespace Wavelet_Tracker {

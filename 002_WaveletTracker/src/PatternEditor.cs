@@ -407,7 +407,7 @@ namespace Wavelet_Tracker {
 		/// </summary>
 		private void clearRowDataImages() {
 			invalidateCache(0, 0, columns.Count - 1, rowCount - 1);
-			GC.Collect();
+			System.GC.Collect();
 		}
 	
 		/// <summary>
@@ -1042,34 +1042,34 @@ namespace Wavelet_Tracker {
 				case Key.BackSpace:
 					val = VALUE_BACKSPACE;
 					return true;
-				case Key._0:
+				case Key.Key_0:
 					val = 0;
 					return true;
-				case Key._1:
+				case Key.Key_1:
 					val = 1;
 					return true;
-				case Key._2:
+				case Key.Key_2:
 					val = 2;
 					return true;
-				case Key._3:
+				case Key.Key_3:
 					val = 3;
 					return true;
-				case Key._4:
+				case Key.Key_4:
 					val = 4;
 					return true;
-				case Key._5:
+				case Key.Key_5:
 					val = 5;
 					return true;
-				case Key._6:
+				case Key.Key_6:
 					val = 6;
 					return true;
-				case Key._7:
+				case Key.Key_7:
 					val = 7;
 					return true;
-				case Key._8:
+				case Key.Key_8:
 					val = 8;
 					return true;
-				case Key._9:
+				case Key.Key_9:
 					val = 9;
 					return true;
 				case Key.Delete:
@@ -1104,34 +1104,34 @@ namespace Wavelet_Tracker {
 				case Key.Insert:
 					sVal = VALUE_INSERT_P;
 					return true;
-				case Key._1:
+				case Key.Key_1:
 					row = 0;
 					break;
-				case Key._2:
+				case Key.Key_2:
 					row = 1;
 					break;
-				case Key._3:
+				case Key.Key_3:
 					row = 2;
 					break;
-				case Key._4:
+				case Key.Key_4:
 					row = 3;
 					break;
-				case Key._5:
+				case Key.Key_5:
 					row = 4;
 					break;
-				case Key._6:
+				case Key.Key_6:
 					row = 5;
 					break;
-				case Key._7:
+				case Key.Key_7:
 					row = 6;
 					break;
-				case Key._8:
+				case Key.Key_8:
 					row = 7;
 					break;
-				case Key._9:
+				case Key.Key_9:
 					row = 8;
 					break;
-				case Key._0:
+				case Key.Key_0:
 					row = 9;
 					break;
 				case Key.Q:

@@ -5,7 +5,6 @@ using Gtk;
 
 using System.Drawing.Imaging;
 
-using DynamicHost;
 
 namespace Wavelet_Tracker
 {

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using CoreObjects;
 
 namespace Wavelet_Tracker {
 	public class WiringManager:VBox {

@@ -12,7 +12,11 @@ namespace Wavelet_Tracker
         Arrangement,
         TPDB,
         BPDM,
-        Unknown
+        Unknown,
+        // names used by the editors of other versions
+        ParameterValue = Discrete, ParameterContinuous = Continuous, ParameterToggle = Switch,
+        ParameterNote = Keyboard, Note = Keyboard, KeysOnly = Keyboard,
+        Pattern = Arrangement, Tempo = TPDB, Resolution = BPDM
     }
 	/// <summary>
 	/// Contains extra file data about machines

@@ -12,6 +12,8 @@ namespace Wavelet_Tracker
 		ProcessWavelets,
 		ProcessPCM,
 		ProcessWaveletsAndPCM,
-		Undefined
+		Undefined,
+		// flags the wiring editor combines to colour a machine box
+		None = 0, DCOffset = 1, Dependent = 2, Envelopes = 4
 	}
 }

@@ -6,7 +6,10 @@ namespace Wavelet_Tracker
         Decimal,
         Note,
         Pattern,
-        Switch
+        Switch,
+        // names used by the editors of other versions
+        Value = Decimal, HEX = Decimal, Integer = Decimal, NOTEMACHINE = Note,
+        Text = Pattern, PAT = Pattern, Boolean = Switch, INT = Switch
     }
     /// <summary>
     /// Holds info about a preference object

@@ -26,7 +26,7 @@ namespace Wavelet_Tracker
 		}
 
 		public override Sample newInstance(CompositionNode sampleDef) {
-			Sample wvSample = new WaveformSample();
+			WaveformSample wvSample = new WaveformSample();
 			wvSample.readInfo(sampleDef);
 			return wvSample;
 		}

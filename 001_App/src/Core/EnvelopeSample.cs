@@ -32,7 +32,7 @@ namespace Wavelet_Tracker {
 		/// <param name="sampleDef"></param>
 		/// <returns></returns>
 		public override Sample newInstance(CompositionNode sampleDef) {
-			Sample newSamp = new EnvelopeSample();
+			EnvelopeSample newSamp = new EnvelopeSample();
 			newSamp.readInfo(sampleDef);
 			return newSamp;
 		}

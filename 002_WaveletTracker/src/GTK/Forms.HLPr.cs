@@ -1,6 +1,5 @@
 using System.Drawing;
 
-using PassthroughException = CoreObjects.PassthroughException;
 
 using Gtk;
 namespace Wavelet_Tracker{

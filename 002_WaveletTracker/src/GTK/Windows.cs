@@ -1,5 +1,3 @@
-using CoreObjects.Machines;
-using CoreObjects.Samples;
 using Gdk;
 using Gtk;
 using Microsoft.Win32;
@@ -161,7 +159,7 @@ namespace Wavelet_Tracker{
 
         Label label1;
         Label label2;
-        Entry textBox1;
+        Gtk.Entry textBox1;
         Button OK;
         Button Cancel;
 
@@ -181,7 +179,7 @@ namespace Wavelet_Tracker{
             label2.Text = "Enter the new name for the "+entityType+" below.";
             VBox.PackStart( label2, false, true, 0 );
 
-            textBox1 = new Entry();
+            textBox1 = new Gtk.Entry();
             textBox1.Text = entityName;
             VBox.PackStart( textBox1, false, true, 0 );
 
@@ -316,7 +314,7 @@ namespace Wavelet_Tracker{
 		private long _playTime = -2;
 		private long _totalTime = -2;
 
-		public GtkWindow(GtkGUI owner) : base( WindowType.Toplevel ){
+		public GtkWindow(GtkGUI owner) : base( Gtk.WindowType.Toplevel ){
 
 			this.owner = owner;
 

@@ -53,12 +53,12 @@ namespace Wavelet_Tracker {
 			}
 
 			// make images
-			yesImage = new Gdk.Image(ImageType.Fastest, 
+			yesImage = new Gdk.Image(Gdk.ImageType.Fastest, 
 							 Gdk.Visual.Best, 
 							 IMAGE_SIZE, 
 							 IMAGE_SIZE);
 
-			noImage = new Gdk.Image(ImageType.Fastest, 
+			noImage = new Gdk.Image(Gdk.ImageType.Fastest, 
 						Gdk.Visual.Best,
 						IMAGE_SIZE,
 						IMAGE_SIZE);

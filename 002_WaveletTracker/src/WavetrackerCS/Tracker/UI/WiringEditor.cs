@@ -76,7 +76,7 @@ namespace Wavelet_Tracker {
 		}
 
 		protected override bool OnButtonPressEvent(Gdk.EventButton evnt) {
-			if (evnt.Type == EventType.TwoButtonPress) { 
+			if (evnt.Type == Gdk.EventType.TwoButtonPress) { 
 				WiringEditor_MouseDoubleClick(evnt);
 			} else if (evnt.Button == 3) {
 				contextMenu_Popup(evnt);
