@@ -24,7 +24,7 @@ namespace Wavelet_Tracker{
 		protected override bool OnExposeEvent (EventExpose evnt)
 		{
 			Gdk.Window win = GdkWindow;
-			Gdk.Rectangle bounds = win.FrameExtents;
+			Gdk.Rectangle bounds = Allocation;
 
 			Gdk.GC gc = new Gdk.GC(win);
 			gc.RgbFgColor = new Gdk.Color(0,0,0);
@@ -129,7 +129,7 @@ namespace Wavelet_Tracker{
 				int mouseX = (int)e.X;
 				int mouseY = (int)e.Y;
 				Gdk.Window win = GdkWindow;
-				Gdk.Rectangle bounds = win.FrameExtents;
+				Gdk.Rectangle bounds = Allocation;
 
 				if (mouseX>=3 && mouseX<=bounds.Width-3 && mouseY>=3 && mouseY<=bounds.Height-3){
 					int pixMin = Math.Min((int)(pressX/timeMult), (int)(mouseX/timeMult));

@@ -32,7 +32,7 @@ namespace Wavelet_Tracker{
 
 			Gdk.Window window = GdkWindow;
 
-			Gdk.Rectangle area = window.FrameExtents;
+			Gdk.Rectangle area = Allocation;
 
 			area.X = 0;
 			area.Y = 0;
@@ -113,8 +113,8 @@ namespace Wavelet_Tracker{
 		protected override bool OnMotionNotifyEvent(EventMotion evnt) {
 
             if ( selectedPoint >= 0 ){
-                double xVal = evnt.X / GdkWindow.FrameExtents.Width;
-                double yVal = evnt.Y / GdkWindow.FrameExtents.Height;
+                double xVal = evnt.X / Allocation.Width;
+                double yVal = evnt.Y / Allocation.Height;
 
                 double newT = xVal * sample.sampleTime * 1.2;
                 if ( newT < 0 ){

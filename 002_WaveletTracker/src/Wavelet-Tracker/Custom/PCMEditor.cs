@@ -29,7 +29,7 @@ namespace Wavelet_Tracker {
 		protected override bool OnExposeEvent(Gdk.EventExpose evnt) {
 			Gtk.Widget drawArea = this;
 			Gdk.Window win = drawArea.GdkWindow;
-			Gdk.Rectangle area = win.FrameExtents;
+			Gdk.Rectangle area = Allocation;
 
 			Gdk.GC gc = new Gdk.GC(win);
 
@@ -128,7 +128,7 @@ namespace Wavelet_Tracker {
 
 			Widget drawArea = this;
 			Gdk.Window win = drawArea.GdkWindow;
-			Gdk.Rectangle area = win.FrameExtents;
+			Gdk.Rectangle area = Allocation;
 
 			if(xPos>=3 && xPos<=area.Width-3) {
 				startSelect = endSelect = xPos;
@@ -146,7 +146,7 @@ namespace Wavelet_Tracker {
 
 				Widget drawArea = this;
 				Gdk.Window win = drawArea.GdkWindow;
-				Gdk.Rectangle area = win.FrameExtents;
+				Gdk.Rectangle area = Allocation;
 
 				if(xPos<0)
 					xPos = 0;
