@@ -415,6 +415,7 @@ namespace Wavelet_Tracker {
 			MachinePlaybackBase m = App.audio.findMachineReflection(machineName);
 			m.isMuted = !m.isMuted;
 			machineDef.setAttribute("Muted",m.isMuted);
+			invalidateImage();
 			owner.QueueDraw();
 		}
 

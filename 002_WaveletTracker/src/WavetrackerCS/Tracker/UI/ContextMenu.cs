@@ -93,6 +93,10 @@ namespace Wavelet_Tracker {
 
 		// mouse has left our window
 		protected override bool OnLeaveNotifyEvent(EventCrossing evnt) {
+			// placing the window sends a leave too: keep open while the pointer is over us
+			int x, y;
+			GetPointer(out x, out y);
+			if (x >= 0 && y >= 0 && x < Allocation.Width && y < Allocation.Height) return false;
 			// destroy ourselves then cleanup parent (WiringEditor) is notified.
 			Destroy();
 			return false;
