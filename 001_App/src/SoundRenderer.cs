@@ -18,6 +18,7 @@ namespace Wavelet_Tracker {
 		private int numBuffers = 10;
 		public PlayState state = PlayState.STOPPED;
 		private int workCount = 0;
+		public Thread renderThread;
 
 		public SoundRenderer(ProductionBuffer buffer) {
 			this.buffer = buffer;
@@ -40,7 +41,7 @@ namespace Wavelet_Tracker {
 
 		public void startThread() {
 			ThreadStart start = new ThreadStart(spinRender);
-			Thread renderThread = new Thread(start);
+			renderThread = new Thread(start);
 			renderThread.Name = "Rendering Thread";
 			renderThread.Priority = ThreadPriority.BelowNormal;
 			renderThread.Start();

@@ -283,7 +283,12 @@ namespace Wavelet_Tracker{
 
 		public static bool doGlobalKeys(){
 
-			return false;
+			// the playback keys work on every page, as the Playback menu says
+			if ( lastKey == Gdk.Key.F5 ) GtkWindow.playPressed( null, null );
+			else if ( lastKey == Gdk.Key.F6 ) GtkWindow.stopPressed( null, null );
+			else if ( lastKey == Gdk.Key.F8 ) GtkWindow.recordPressed( null, null );
+			else return false;
+			return true;
 
 		}
 

@@ -30,8 +30,10 @@ namespace Wavelet_Tracker
             playingPatterns = new ArrayList();
             this.fillingBuffer = true;
 
-            compositionTimer = new TickTimer(TickGenerator.generateMasterTickTimes(startTick, endTick));
+            Tick[] ticks = TickGenerator.generateMasterTickTimes(startTick, endTick);
+            compositionTimer = new TickTimer(ticks);
             compositionTimer.seek(seekTick);
+            if (ticks.Length > 1) lastTickLength = ticks[1].time - ticks[0].time;
             machine.seek(compositionTimer.getNextUnproducedRealTime());
         }
 
