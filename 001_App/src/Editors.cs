@@ -7,7 +7,7 @@ namespace Wavelet_Tracker {
 		public override void run(int selStartX, int selStartY, int selEndX, int selEndY, EditingTrack[] editTracks) {
 			if (CopyEditingTool.copiedData == null || CopyEditingTool.copiedData.Count < 1) return;
 			if (editTracks.Length < 1) return;
-			if (editTracks[0].trackRoot.name.Equals("Arrangement")) {
+			if (editTracks[0].patternDef.name.Equals("Arrangement")) {
 				foreach (object o in CopyEditingTool.copiedData) {
 					// Make sure we are in the correct region for the paste
 					CopiedNode cn = (CopiedNode) o;

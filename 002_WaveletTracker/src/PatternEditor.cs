@@ -1719,7 +1719,7 @@ namespace Wavelet_Tracker {
 			int copiedCount = 0;
 			
 			Gdk.Window drawWindow = canvas.GdkWindow;
-			Gdk.Rectangle extents = drawWindow.FrameExtents;
+			Gdk.Rectangle extents = canvas.Allocation;
 			
 			System.Drawing.Graphics g = Gtk.DotNet.Graphics.FromDrawable(drawWindow);
 			g.CompositingQuality = CompositingQuality.HighSpeed;

@@ -613,7 +613,7 @@ namespace Wavelet_Tracker
 					for(int y = 0; y < children.Count; y++)
 					{
 						CompositionNode track = (CompositionNode) children[y];
-						if(track.name.Equals("Pattern Track") && ((int)track.getAttribute("GroupNum")).Equals(groupNum))
+						if(track.name.Equals("Pattern Track") && ((int)track.getAttribute("GroupNum")).Equals(groupNum) && trackName.Equals(track.getAttribute("TrackName")))
 						{
 							trackHolder.removeChild(track);
 							this.refreshPattern(this);

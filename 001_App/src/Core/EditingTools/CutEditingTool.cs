@@ -19,7 +19,7 @@ namespace Wavelet_Tracker {
 			if (editTracks.Length < 1) return;
 
 			// Look at the root node to check if the track is automation or pattern-based.
-			if (editTracks[0].trackRoot.name.Equals("Arrangement")) {
+			if (editTracks[0].patternDef.name.Equals("Arrangement")) {
 
 				// Arrangement data.
 				for (int x=selStartX; x<=selEndX; x++) {
@@ -85,7 +85,6 @@ namespace Wavelet_Tracker {
 
                         if (node.getAttribute("Index") != null) {
                             int index = (int)node.getAttribute("Index");
-                            int trackI = (int)node.getAttribute("Track");
 
                             if (index >= selStartY && index <= selEndY) {
                                 newCopiedData.Add(new CopiedNode(x - selStartX, index - selStartY, node, editTracks[x]));

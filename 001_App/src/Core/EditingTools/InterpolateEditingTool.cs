@@ -12,7 +12,7 @@ namespace Wavelet_Tracker {
         }
 
         public override void run(int selStartX, int selStartY, int selEndX, int selEndY, EditingTrack[] editTracks) {
-            if (editTracks.Length < 1 || editTracks[0].trackRoot.name.Equals("Arrangement")) return;
+            if (editTracks.Length < 1 || editTracks[0].patternDef.name.Equals("Arrangement")) return;
             for (int x = selStartX; x <= selEndX; x++) {
                 ArrayList nodes = App.shortcuts.getTrackData(editTracks[x].trackRoot, editTracks[x].trackTarget.parameterName);
                 CompositionNode startNode = null, endNode = null;
@@ -22,6 +22,7 @@ namespace Wavelet_Tracker {
                 }
                 if (startNode == null || endNode == null) continue;
                 object startVal = startNode.getAttribute("Value");
+                if (startVal is bool) continue;
                 double start = System.Convert.ToDouble(startVal);
                 double slope = (System.Convert.ToDouble(endNode.getAttribute("Value")) - start) / (selEndY - selStartY);
                 for (int y = selStartY + 1; y < selEndY; y++) {

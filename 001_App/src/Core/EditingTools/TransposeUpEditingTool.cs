@@ -18,14 +18,14 @@ namespace Wavelet_Tracker {
         }
 
         public override void run(int selStartX, int selStartY, int selEndX, int selEndY, EditingTrack[] editTracks) {
-            if (editTracks.Length < 1 || editTracks[0].trackRoot.name.Equals("Arrangement")) return;
+            if (editTracks.Length < 1 || editTracks[0].patternDef.name.Equals("Arrangement")) return;
             for (int x = selStartX; x <= selEndX; x++) {
                 ArrayList nodes = App.shortcuts.getTrackData(editTracks[x].trackRoot, editTracks[x].trackTarget.parameterName);
                 foreach (CompositionNode node in nodes) {
                     object index = node.getAttribute("Index");
                     if (index == null || (int)index < selStartY || (int)index > selEndY) continue;
                     object val = node.getAttribute("Value");
-                    if (val is float) node.setAttribute("Value", (float)val + step);
+                    if (val is float && (float)val + step / 9999f >= 0) node.setAttribute("Value", (float)val + step / 9999f);
                     else if (val is int && (int)val + step >= 0) node.setAttribute("Value", (int)val + step);
                 }
             }

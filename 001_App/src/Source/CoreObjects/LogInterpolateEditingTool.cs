@@ -41,7 +41,7 @@ namespace Wavelet_Tracker
 			if(editTracks.Length<1) return;
 			
 			//if we're editing Tempo in Arrangement
-			if(editTracks[0].trackRoot.name.Equals("Arrangement"))
+			if(editTracks[0].patternDef.name.Equals("Arrangement"))
 			{
 				//do nothing
 			}	

@@ -222,12 +222,12 @@ namespace Wavelet_Tracker
 
 		private void OKButton_Click(object sender, System.EventArgs e)
 		{
-			wasCancelled = false;
 			patternName = patternNameEdit.Text;
 			patternLength = Int32.Parse(patternLengthEdit.Text);
 			patternTimeSig = Int32.Parse(timeSigEdit.Text);
 			patternBarSig = Int32.Parse(barSigEdit.Text);
 			patternAccent = Int32.Parse(accentEdit.Text);
+			wasCancelled = false;
 			Close();
 			return;
 		}
