@@ -283,12 +283,7 @@ namespace Wavelet_Tracker{
 
 		public static bool doGlobalKeys(){
 
-			// the playback keys work on every page, as the Playback menu says
-			if ( lastKey == Gdk.Key.F5 ) GtkWindow.playPressed( null, null );
-			else if ( lastKey == Gdk.Key.F6 ) GtkWindow.stopPressed( null, null );
-			else if ( lastKey == Gdk.Key.F8 ) GtkWindow.recordPressed( null, null );
-			else return false;
-			return true;
+			return false;
 
 		}
 
@@ -602,7 +597,8 @@ namespace Wavelet_Tracker{
 
 			KeyHandler.keyDown( evnt );
 
-			if ( KeyHandler.doGlobalKeys() ) {
+			// the menus' keys (F5, Ctrl+S...) work on every page
+			if ( KeyHandler.doGlobalKeys() || ActivateKey( evnt ) ) {
 				return false;
 			}
 
