@@ -1,46 +1,15 @@
 using System;
-using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
 
 namespace Wavelet_Tracker.Tests
 {
-	/// <summary>
-	/// A playback machine for the tests: a 440 Hz tone of wavelets while its note is on; it logs each note.
-	/// </summary>
-	public class Beeper : MachinePlaybackBase
-	{
-		private const long STEP = 5000000L;
-		private MachineParameterNote note;
-		private bool on = false;
-		public ArrayList log = new ArrayList();
-
-		public Beeper(string name) : base("Beeper", "Tests", 1, name) { }
-
-		protected override void endSetupParametersImpl() { note = new MachineParameterNote("Note", 1); parameters = new MachineParameter[] { note }; }
-		protected override void endSetupInputOutputImpl() { outputs = new MachineConnection[] { new MachineConnection("Output") }; }
-		protected override void endSeekImpl(long seekTime) { on = false; }
-		public override string toShortString() { return machineName; }
-
-		protected override void endTickImpl(ArrayList parameterChanges) {
-			foreach (MachineParameterChange change in parameterChanges) {
-				if (change.parameter != note) continue;
-				on = ((NoteEvent) change.newValue).note >= 0;
-				lock (log) log.Add(new long[] { playTime, ((NoteEvent) change.newValue).note });
-			}
-		}
-
-		protected override void endProductionImpl(long interval) {
-			if (!on) return;
-			for (long t = (playTime + STEP - 1) / STEP * STEP; t < playTime + interval; t += STEP)
-				outputs[0].buffer.addEvent(new WaveletEvent(440f, 0.3f, 4.4f, 0f, t));
-		}
-	}
-
 	public class AudioTests : AppTest
 	{
 		private const long ROW = 62500000L; // 240 beats a minute, 4 ticks a beat
+		private CompositionNode pattern, noteTrack;
 
 		private static CompositionNode node(string name, params object[] attributes) {
 			CompositionNode n = new CompositionNode(name);
@@ -49,31 +18,30 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		/// <summary>
-		/// A 16-row arrangement at 240 BPM playing pattern "P" (a note on row 0, off on row 2) on rows 0 and 8
-		/// on a master Beeper, which joins the engine as AudioPathReflection joins the machines of the wiring.
+		/// A 16-row arrangement at 240 BPM, made as a user makes it: a master machine of a template's type, a new pattern
+		/// of 4 rows with an A of 440 Hz on row 0 and a note off on row 2, cued on rows 0 and 8 of the machine's track.
 		/// </summary>
-		private Beeper compose() {
+		private string compose(string type) {
+			MachineTests.withTemplates();
+			App.shortcuts.insertMachine(0.1f, 0.1f, MachineTests.def(type));
+			string name = type + " #1";
+			App.shortcuts.getMachine(name).setAttribute("Master", true);
 			App.shortcuts.setArrangementLength(16);
 			App.shortcuts.getTempoBPDMTrackRoot().addChild(node("Track Command", "Index", 0, "Tempo BPDM", 240));
-			CompositionNode track = node("Machine Track", "Track Name", "Track #1", "Machine Name", "Beep");
-			track.addChild(node("Track Command", "Index", 0, "Pattern Name", "P"));
-			track.addChild(node("Track Command", "Index", 8, "Pattern Name", "P"));
-			App.shortcuts.getMachineTrackRoot().addChild(track);
-			CompositionNode pattern = node("Pattern", "Pattern Name", "P", "Pattern Length", 4, "Pattern TimeSig", 4, "Pattern Type", "Beeper");
-			CompositionNode patternTrack = node("Pattern Track", "GroupNum", 1, "TrackName", "Track #1");
-			patternTrack.addChild(node("Command", "Index", 0, "Parameter", "Note", "Value", 48, "Note Finetune", 0));
-			patternTrack.addChild(node("Command", "Index", 2, "Parameter", "Note", "Value", -4, "Note Finetune", 0));
-			pattern.addChild(patternTrack);
-			App.shortcuts.getPatternRoot().addChild(pattern);
 			App.compositionChangedRefresh();
 
-			Beeper beeper = new Beeper("Beep");
-			beeper.isMaster = true;
-			App.audio.reflection.getMachineReflections().Add(beeper);
-			MachineWrapper[] order = ProductionHelper.generateWorkOrder(App.audio.reflection);
-			foreach (MachineWrapper wrapper in order) wrapper.seek(0, 0, 16);
-			lock (App.audio) App.audio.workOrder = order;
-			return beeper;
+			App.shortcuts.createNewPattern(App.audio.findMachineReflection(name));
+			pattern = (CompositionNode) App.shortcuts.getPatterns(name)[0];
+			pattern.setAttribute("Pattern Length", 4);
+			noteTrack = App.shortcuts.getPatternTracks(pattern).Find(t => (int) t.getAttribute("GroupNum") == 1);
+			App.shortcuts.setPatternCommand(pattern, noteTrack, node("Command", "Index", 0, "Parameter", "Note", "Value", 85, "Note Finetune", 0));
+			App.shortcuts.setPatternCommand(pattern, noteTrack, node("Command", "Index", 2, "Parameter", "Note", "Value", -4, "Note Finetune", 0));
+
+			App.shortcuts.getMachineTrackRoot().addChild(node("Machine Track", "Track Name", "Track #1", "Machine Name", name));
+			foreach (int row in new int[] { 0, 8 })
+				App.shortcuts.setArrangementTrackCue(name, "Track #1", node("Track Command", "Index", row, "Pattern Name", pattern.getAttribute("Pattern Name")));
+			App.compositionChangedRefresh();
+			return name;
 		}
 
 		private static void waitFor(Func<bool> condition) {
@@ -81,31 +49,18 @@ namespace Wavelet_Tracker.Tests
 			Assert.True(condition());
 		}
 
-		// the RMS of the left channel between two times in ms
-		private static double rms(float[] frames, int fromMs, int toMs) {
-			double sum = 0;
-			int from = fromMs * 441 / 10, to = toMs * 441 / 10;
-			for (int i = from; i < to; i++) sum += frames[2 * i] * frames[2 * i];
-			return Math.Sqrt(sum / (to - from));
-		}
-
-		[Fact]
-		public void playRecordsTheNotesWhereTheArrangementCuesThem()
-		{
-			compose();
+		/// <summary>Plays the whole song to its end while recording it, and reads back the left channel of the WAV written.</summary>
+		private float[] playAndRecord() {
 			string dir = Path.Combine(home, "recordings-" + Guid.NewGuid());
 			Directory.CreateDirectory(dir);
 			App.audio.setPreference("Recording Directory", dir);
-
 			App.audio.record();
 			App.audio.play();
 			waitFor(() => App.audio.state == PlayState.PLAYING);
-			waitFor(() => App.window.playTime >= 16 * ROW);
-			App.audio.stop();
+			// the song stops itself at its end
+			waitFor(() => App.audio.state == PlayState.RUNNING);
 			App.audio.record();
 
-			Assert.Equal(16 * ROW, App.window.totalTime);
-			Assert.Equal(PlayState.RUNNING, App.audio.state);
 			string[] files = Directory.GetFiles(dir, "*.wav");
 			Assert.Single(files);
 			LibsndfileWrapper.SF_INFO info = new LibsndfileWrapper.SF_INFO();
@@ -115,6 +70,28 @@ namespace Wavelet_Tracker.Tests
 			float[] frames = new float[info.frames * 2];
 			LibsndfileWrapper.sf_read_float(file, frames, frames.Length);
 			LibsndfileWrapper.sf_close(file);
+			float[] left = new float[info.frames];
+			for (int i = 0; i < left.Length; i++) left[i] = frames[2 * i];
+			return left;
+		}
+
+		// the RMS between two times in ms
+		private static double rms(float[] frames, int fromMs, int toMs) {
+			double sum = 0;
+			int from = fromMs * 441 / 10, to = toMs * 441 / 10;
+			for (int i = from; i < to; i++) sum += frames[i] * frames[i];
+			return Math.Sqrt(sum / (to - from));
+		}
+
+		[Fact]
+		public void playRecordsTheNotesWhereTheArrangementCuesThem()
+		{
+			compose("Event Based");
+
+			float[] frames = playAndRecord();
+
+			Assert.Equal(16 * ROW, App.window.totalTime);
+			Assert.True(App.window.playTime >= 16 * ROW);
 			// rows 0-1 and 8-9 sound, the others are silent
 			Assert.True(rms(frames, 20, 110) > 0.05);
 			Assert.True(rms(frames, 200, 480) < 0.001);
@@ -123,27 +100,62 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		[Fact]
-		public void aPatternAuditionsAtTheArrangementsTempo()
+		public void simplePCMPlaysWithTheSamplesItsParametersPick()
 		{
-			Beeper beeper = compose();
-			App.audio.triggerRealTime(beeper, App.shortcuts.getPatternDef("Beeper", "P"));
-			waitFor(() => beeper.log.Count >= 2);
-			long[] on = (long[]) beeper.log[0], off = (long[]) beeper.log[1];
-			Assert.Equal(new long[] { 48, -4 }, new long[] { on[1], off[1] });
-			Assert.Equal(2 * ROW, off[0] - on[0]);
+			string name = compose("Simple PCM");
+			// a square wave and an envelope that is full at once and silent after 50 ms, made in the Sample Bank
+			WaveformSample wave = (WaveformSample) new WaveformSample().newInstance();
+			wave.newSample(null);
+			for (int i = 0; i < WaveformSample.waveformSize; i++) wave.sampleData[i] = i < 512 ? 0.5f : -0.5f;
+			App.samples.setSample(1, wave);
+			EnvelopeSample env = (EnvelopeSample) new EnvelopeSample().newInstance();
+			env.newSample(null);
+			env.PAHDSRO_Values = new float[] { 1, 1, 1, 0, 0, 0, 0 };
+			env.PAHDSRO_Times = new long[] { 0, 10000000L, 40000000L, 50000000L, 60000000L, 70000000L, 80000000L };
+			App.samples.setSample(2, env);
+			App.shortcuts.getMachineParameter(name, "Waveform").setAttribute("Value", 1);
+			App.shortcuts.getMachineParameter(name, "Envelope").setAttribute("Value", 2);
+			App.compositionChangedRefresh();
+
+			float[] frames = playAndRecord();
+
+			// the square wave at full volume, for the envelope's 50 ms only, on rows 0 and 8
+			Assert.InRange(rms(frames, 5, 35), 0.2, 0.3);
+			Assert.True(rms(frames, 60, 480) < 0.001);
+			Assert.InRange(rms(frames, 505, 535), 0.2, 0.3);
+			Assert.True(rms(frames, 560, 1000) < 0.001);
 		}
 
 		[Fact]
-		public void stopEndsTheSongButTheEngineRuns()
+		public void aPatternAuditionsAtTheArrangementsTempo()
 		{
-			Beeper beeper = compose();
+			string name = compose("Event Based");
+			waitFor(() => App.audio.state == PlayState.RUNNING);
+
+			App.audio.triggerRealTime(App.audio.findMachineReflection(name), pattern);
+
+			waitFor(() => App.window.volValue > 0.05);
+			Stopwatch sounding = Stopwatch.StartNew();
+			waitFor(() => App.window.volValue < 0.001);
+			// the note off two rows on, not two rows of a second each
+			Assert.InRange(sounding.ElapsedMilliseconds, 0, 1000);
+		}
+
+		[Fact]
+		public void stopSilencesANoteThatRingsOnAndTheSongEnds()
+		{
+			compose("Event Based");
+			foreach (CompositionNode command in App.shortcuts.getTrackData(noteTrack, "Note"))
+				if ((int) command.getAttribute("Value") == -4) noteTrack.removeChild(command);
+
 			App.audio.play();
-			waitFor(() => App.audio.state == PlayState.PLAYING);
+			waitFor(() => App.audio.state == PlayState.PLAYING && App.window.volValue > 0.05);
 			App.audio.stop();
-			waitFor(() => beeper.playTime > 12 * ROW);
-			Assert.Equal(PlayState.RUNNING, App.audio.state);
-			// the cue on row 8 never starts
-			foreach (long[] entry in beeper.log) Assert.True(entry[0] < 8 * ROW);
+
+			waitFor(() => App.window.volValue < 0.001);
+			waitFor(() => App.audio.state == PlayState.RUNNING);
+			// the note stays ended and the cue on row 8 never starts
+			for (int i = 0; i < 60; i++, Thread.Sleep(10)) Assert.True(App.window.volValue < 0.001);
 		}
 
 		[Fact]

@@ -9,32 +9,28 @@ namespace Wavelet_Tracker.Tests
 	public class MachineTests : AppTest
 	{
 		/// <summary>
+		/// Writes the machine files as the Machine Manager's New does, and recompiles the catalogue as Refresh does.
 		/// The catalogue compiles plug-ins against the running exe and the two dlls beside it, found from the command line;
 		/// under the test host they are beside the tests.
 		/// </summary>
-		public MachineTests()
+		internal static void writeMachines(params string[] nameAndCode)
 		{
 			BindingFlags privateStatic = BindingFlags.NonPublic | BindingFlags.Static;
 			typeof(MachineCatalogue).GetField("commandPath", privateStatic).SetValue(null, App.applicationDirectory);
 			typeof(MachineCatalogue).GetField("commandLine", privateStatic).SetValue(null, "WaveletTracker.exe");
-		}
-
-		/// <summary>Writes the machine files as the Machine Manager's New does, and recompiles the catalogue as Refresh does.</summary>
-		static void writeMachines(params string[] nameAndCode)
-		{
 			foreach (string f in Directory.GetFiles(MachineCatalogue.getMachineDirectory())) File.Delete(f);
 			for (int i = 0; i < nameAndCode.Length; i += 2)
 				File.WriteAllText(MachineCatalogue.getMachineDirectory() + Path.DirectorySeparatorChar + nameAndCode[i] + ".machine", nameAndCode[i + 1]);
 			App.machines.initialise();
 		}
 
-		static MachineDefinition def(string type)
+		internal static MachineDefinition def(string type)
 		{
 			foreach (MachineDefinition d in App.machines.getMachineCatalogue()) if (d.machineType == type) return d;
 			return null;
 		}
 
-		static void withTemplates()
+		internal static void withTemplates()
 		{
 			writeMachines("Waves", MachineCatalogue.getBasicMachineText("default"), "Pcm", MachineCatalogue.getBasicMachineText("simple"));
 		}

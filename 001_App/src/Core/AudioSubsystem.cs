@@ -140,12 +140,13 @@ namespace Wavelet_Tracker {
         }
 
         /// <summary>
-        /// Stops the song; the engine keeps running for live triggers.
+        /// Stops the song and the notes playing; the engine keeps running for live triggers.
         /// </summary>
         public void stop() {
             lock (this) {
                 songPlaying = false;
-                if (state != PlayState.PREBUFFERING) state = PlayState.RUNNING;
+                // flushes what is buffered and seeks the machines, so the notes playing end; then RUNNING
+                state = PlayState.PREBUFFERING;
                 foreach (MachineWrapper wrapper in workOrder) wrapper.playingPatterns.Clear();
                 showStatus();
             }
@@ -182,7 +183,7 @@ namespace Wavelet_Tracker {
                         if (state == PlayState.PREBUFFERING && renderer.state == PlayState.PREBUFFERING) {
                             seek(playStart, playEnd);
                             buffer.clearEventBuffers();
-                            App.window.playTime = songPlaying ? -1 : 0;
+                            if (songPlaying) App.window.playTime = -1;
                             state = songPlaying ? PlayState.BUFFERED : PlayState.RUNNING;
                             showStatus();
                         } else if (state == PlayState.BUFFERED && renderer.state == PlayState.BUFFERED) {

@@ -90,6 +90,7 @@ namespace Wavelet_Tracker
             {
                 buf.clear();
             }
+            masterBuffer.clear();
             productionPlaybackIndex = 0;
             productionWorkingIndex = 0;
         }
