@@ -54,12 +54,12 @@ namespace Wavelet_Tracker {
 
 			// make images
 			yesImage = new Gdk.Image(Gdk.ImageType.Fastest, 
-							 Gdk.Visual.Best, 
+							 Gdk.Visual.System, 
 							 IMAGE_SIZE, 
 							 IMAGE_SIZE);
 
 			noImage = new Gdk.Image(Gdk.ImageType.Fastest, 
-						Gdk.Visual.Best,
+						Gdk.Visual.System,
 						IMAGE_SIZE,
 						IMAGE_SIZE);
 			for (int i = 0; i < IMAGE_SIZE; i++) {
