@@ -77,14 +77,22 @@ namespace Wavelet_Tracker
 			composition.serialise(isAutoSave);
 		}
 
+		/// <summary>
+		/// Replaces the composition with the one in the file and rebuilds everything.
+		/// </summary>
 		public static void loadFile(string fullPath) {
 			string[] parts = decomposePath(fullPath);
 			composition.deserialise(parts[0], parts[1]);
+			window.nameString = shortcuts.getCompositionName();
 			compositionChangedRefresh();
 		}
 
+		/// <summary>
+		/// Replaces the composition with the default one (system/default.wtm) as "Untitled N.wtm".
+		/// </summary>
 		public static void newFile() {
 			composition.loadDefault();
+			window.nameString = shortcuts.getCompositionName();
 			compositionChangedRefresh();
 		}
 

@@ -10,9 +10,11 @@ namespace Wavelet_Tracker
             string ret = defaultReply;
             message = message.Replace("\r", "\\r");
             message = message.Replace("\n", "\\n");
+            // the setting (config "PhoneHome", value "Server") names the server; unset keeps the addresses below
+            string server = Preferences.getConfigString("PhoneHome", "Server");
 
             try {
-                TcpClient client = new TcpClient("192.168.1.66", 13666);
+                TcpClient client = new TcpClient(server ?? "192.168.1.66", 13666);
                 StreamWriter writer = new StreamWriter(client.GetStream());
                 writer.WriteLine(message);
                 writer.Flush();
@@ -24,7 +26,7 @@ namespace Wavelet_Tracker
 
             try {
                 // if we can't connect to the LAN address just try the public host
-                TcpClient client = new TcpClient("phonehome.example", 13666);
+                TcpClient client = new TcpClient(server ?? "phonehome.example", 13666);
                 StreamWriter writer = new StreamWriter(client.GetStream());
                 writer.WriteLine(message);
                 writer.Flush();

@@ -149,7 +149,7 @@ namespace Wavelet_Tracker {
 	    public void serialise(bool isAutoSave) {
 		    string fileName = compositionPath + compositionFilename;
 		    if (isAutoSave) {
-			    fileName = fileName + ".backups\\" + autosaveNumber + ".wtm";
+			    fileName = fileName + ".backups" + Path.DirectorySeparatorChar + autosaveNumber + ".wtm";
 		    } else {
 			    hasChanged = false;
 		    }

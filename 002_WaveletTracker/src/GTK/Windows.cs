@@ -402,6 +402,8 @@ namespace Wavelet_Tracker{
                 return true;
             }
 
+            // the WinForms forms have no loop of their own: let them paint, close and answer between Gtk's events
+            System.Windows.Forms.Application.DoEvents();
             showDialogs();
             updateDisplay();
 
@@ -730,6 +732,7 @@ namespace Wavelet_Tracker{
                 App.shortcuts.setArrangementAccent( dialog.arrangementAccent );
 
 				App.window.nameString = dialog.arrangementName;
+                App.shortcuts.setCompositionChanged( true );
                 App.window.arrangementEditorRebuild();
 			}
 
@@ -738,7 +741,10 @@ namespace Wavelet_Tracker{
 		public static void aboutPressed( object obj, EventArgs args ) {
 
 			AboutDialog about = new AboutDialog();
-			about.Show();
+			about.ProgramName = "VioLet Composer";
+			about.Version = "v0.54 RC4  (2007-08-06)";
+			about.Run();
+			about.Destroy();
 
 		}
 

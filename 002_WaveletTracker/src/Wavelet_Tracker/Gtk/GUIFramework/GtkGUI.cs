@@ -107,7 +107,18 @@ namespace Wavelet_Tracker
 				window.ShowAll();
 				GLib.Timeout.Add(45, new TimeoutHandler(window.timerTick));
 
+				// Gtk# would end the process on an exception in a handler: end the loop and crash below instead
+				Exception crash = null;
+				GLib.ExceptionManager.UnhandledException += delegate(GLib.UnhandledExceptionArgs args)
+				{
+					crash = (Exception)args.ExceptionObject;
+					args.ExitApplication = false;
+					Gtk.Application.Quit();
+				};
+
 				Gtk.Application.Run();
+				if(crash != null)
+					throw new Exception("Unhandled exception in the GUI thread", crash);
 				Gdk.Threads.Leave();
 			}
 			catch(Exception e)
