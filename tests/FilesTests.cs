@@ -103,10 +103,13 @@ namespace Wavelet_Tracker.Tests
 		[Fact]
 		public void autosaveWritesANumberedBackupBesideTheFileWhenThePreferencesAreReloaded() {
 			App.saveFile(dir, "auto.wtm", false);
-			App.shortcuts.reloadCompositionPrefs();	// what Configure's OK does: the interval starts again from now
 
+			// what Configure's OK does: the interval starts again from now (again until the new thread has begun waiting)
 			string backup = dir + "auto.wtm.backups" + Path.DirectorySeparatorChar + "1.wtm";
-			for (int i = 0; i < 50 && !File.Exists(backup); i++) Thread.Sleep(100);
+			for (int i = 0; i < 50 && !File.Exists(backup); i++) {
+				App.shortcuts.reloadCompositionPrefs();
+				Thread.Sleep(100);
+			}
 			Assert.True(File.Exists(backup));
 			Assert.Equal(File.ReadAllText(dir + "auto.wtm"), File.ReadAllText(backup));
 		}
@@ -147,7 +150,8 @@ namespace Wavelet_Tracker.Tests
 
 		[Fact]
 		public void phoneHomeTalksToTheServerTheSettingNames() {
-			TcpListener server = new TcpListener(IPAddress.Loopback, 13666);
+			// a loopback address of its own: the stand-in server may hold 127.0.0.1:13666
+			TcpListener server = new TcpListener(IPAddress.Parse("127.0.0.2"), 13666);
 			server.Start();
 			string received = null;
 			Thread serve = new Thread(() => {
@@ -160,7 +164,7 @@ namespace Wavelet_Tracker.Tests
 			});
 			serve.Start();
 			try {
-				Preferences.setConfigString("PhoneHome", "Server", "127.0.0.1");
+				Preferences.setConfigString("PhoneHome", "Server", "127.0.0.2");
 				string reply = PhoneHome.phoneHome("CRASH!\r\n\r\nline two", "none");
 				serve.Join(5000);
 				Assert.Equal("VioLet Composer v9.99", reply);
