@@ -51,8 +51,7 @@ namespace Wavelet_Tracker
 			foreach (Subsystem s in subsystems) s.loadPreferences();
 			foreach (Subsystem s in subsystems) s.initialise();
 
-			composition.loadDefault();
-			compositionChangedRefresh();
+			newFile();
 		}
 
 		/// <returns>The folder of the program's data files, ending with a separator.</returns>
