@@ -212,5 +212,29 @@ namespace Wavelet_Tracker.Tests
 			new TransposeDownEditingTool().run(3, 0, 3, 0, tracks());
 			Assert.Equal(40, valueAt(notes, "Note", 0));
 		}
+
+		[Fact]
+		public void aClonedPatternIsIndependentAndDeletingAPatternRemovesItsCues()
+		{
+			command(notes, "Note", 40, 0);
+			App.shortcuts.clonePattern(pattern);
+			CompositionNode clone = (CompositionNode)App.shortcuts.getPatterns()[1];
+			CompositionNode cloneNotes = clone.getChildren("Pattern Track")[1];
+			((CompositionNode)App.shortcuts.getTrackData(cloneNotes, "Note")[0]).setAttribute("Value", 41);
+			Assert.Equal(40, valueAt(notes, "Note", 0));
+			Assert.NotEqual(pattern.getAttribute("Pattern Name"), clone.getAttribute("Pattern Name"));
+
+			CompositionNode track = new CompositionNode("Machine Track");
+			track.setAttribute("Machine Name", "Synth"); track.setAttribute("Track Name", "Track #1");
+			App.shortcuts.getMachineTrackRoot().addChild(track);
+			CompositionNode cue = new CompositionNode("Track Command");
+			cue.setAttribute("Index", 0); cue.setAttribute("Pattern Name", clone.getAttribute("Pattern Name"));
+			App.shortcuts.setArrangementTrackCue("Synth", "Track #1", cue);
+			// as the Delete button does
+			App.shortcuts.removePatternData(clone);
+			App.shortcuts.removeMachinePatternCues("Synth", (string)clone.getAttribute("Pattern Name"));
+			Assert.Single(App.shortcuts.getPatterns());
+			Assert.Empty(App.shortcuts.getMachinePatternCues("Synth"));
+		}
 	}
 }
