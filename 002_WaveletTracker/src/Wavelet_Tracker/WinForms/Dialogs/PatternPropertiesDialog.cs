@@ -13,16 +13,16 @@ namespace Wavelet_Tracker
 		public int patternBarSig;
 		public int patternAccent;
 		public bool wasCancelled;
-		private System.Windows.Forms.Label patternNameLabel;
+		protected System.Windows.Forms.Label patternNameLabel;
 		private System.Windows.Forms.TextBox patternNameEdit;
 		private System.Windows.Forms.TextBox patternLengthEdit;
-		private System.Windows.Forms.Label patternLengthLabel;
+		protected System.Windows.Forms.Label patternLengthLabel;
 		private System.Windows.Forms.TextBox timeSigEdit;
-		private System.Windows.Forms.Label timeSigLabel;
+		protected System.Windows.Forms.Label timeSigLabel;
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Button OKButton;
-		private System.Windows.Forms.Label accentLabel;
-		private System.Windows.Forms.Label barSigLabel;
+		protected System.Windows.Forms.Label accentLabel;
+		protected System.Windows.Forms.Label barSigLabel;
 		private System.Windows.Forms.TextBox accentEdit;
 		private System.Windows.Forms.TextBox barSigEdit;
 		/// <summary>
