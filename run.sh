@@ -2,6 +2,7 @@
 # Builds and starts VioLet Composer with its stand-ins: the JACK dummy sound card and the phone-home
 # server on 127.0.0.1 (the phone-home setting is pointed at it); under Xvfb when there is no display.
 set -e
+args=(); for a in "$@"; do args+=("$(realpath -m -- "$a")"); done
 cd "$(dirname "$0")"
 dotnet build 002_WaveletTracker/WaveletTracker.csproj -nologo -v q
 pids=()
@@ -19,4 +20,4 @@ if [ -z "$DISPLAY" ]; then
 	export DISPLAY=:7
 	sleep 1
 fi
-cd build && mono WaveletTracker.exe "$@"
+cd build && mono WaveletTracker.exe "${args[@]}"

@@ -148,6 +148,16 @@ namespace Wavelet_Tracker.Tests
 			Assert.Equal(new object[] { 1, 12 }, new object[] { tpdb.getAttribute("Index"), tpdb.getAttribute("Tempo TPDB") });
 			Assert.Single(App.shortcuts.getArrangementTrackCues("Synth", "Track #1"));
 			Assert.Equal("Pattern #1", ((CompositionNode)App.shortcuts.getPatterns()[0]).getAttribute("Pattern Name"));
+			// the cue keys 1-0 then q-y pick the machine's patterns, typed without Shift
+			CompositionNode synth = new CompositionNode("Machine"), definition = new CompositionNode("Machine Definition");
+			synth.setAttribute("Machine Name", "Synth"); definition.setAttribute("Machine Type", "Test Type");
+			synth.addChild(definition); App.shortcuts.getMachineRoot().addChild(synth);
+			for (int n = 0; n < 10; n++) App.shortcuts.createNewPattern(machine);
+			object editor = FormatterServices.GetUninitializedObject(typeof(PatternEditor));
+			GC.SuppressFinalize(editor);
+			object[] key = { Gdk.Key.q, "Synth", null };
+			Assert.True((bool)typeof(PatternEditor).GetMethod("Key2Pat", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, key));
+			Assert.Equal(((CompositionNode)App.shortcuts.getPatterns("Synth")[10]).getAttribute("Pattern Name"), key[2]);
 		}
 
 		[Fact]
@@ -191,8 +201,13 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		[Fact]
-		public void interpolateFillsValuesBetweenTheEndsOfTheSelectionButNotSwitches()
+		public void interpolateFillsValuesBetweenTheEndsOfTheSelectionButNotSwitchesOnGlobalAndTrackColumns()
 		{
+			EditingTrack[] perTrack = { tracks()[1], column(ColumnFormat.Value, 3, notes, "Level").trackInfo };
+			command(notes, "Level", 10, 0); command(notes, "Level", 810, 8);
+			new LogInterpolateEditingTool().run(1, 0, 1, 8, perTrack);
+			Assert.Equal(new object[] { 18, 93, 471 }, new object[] { valueAt(notes, "Level", 1), valueAt(notes, "Level", 4), valueAt(notes, "Level", 7) });
+
 			command(global, "Volume", 0.2f, 0); command(global, "Volume", 0.6f, 4);
 			command(global, "Level", 0, 0); command(global, "Level", 12, 4);
 			command(global, "On", true, 0); command(global, "On", false, 4);

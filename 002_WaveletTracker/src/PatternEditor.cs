@@ -1135,21 +1135,27 @@ namespace Wavelet_Tracker {
 					row = 9;
 					break;
 				case Key.Q:
+				case Key.q:
 					row = 10;
 					break;
 				case Key.W:
+				case Key.w:
 					row = 11;
 					break;
 				case Key.E:
+				case Key.e:
 					row = 12;
 					break;
 				case Key.R:
+				case Key.r:
 					row = 13;
 					break;
 				case Key.T:
+				case Key.t:
 					row = 14;
 					break;
 				case Key.Y:
+				case Key.y:
 					row = 15;
 					break;
 				default:					

@@ -202,8 +202,9 @@ namespace Wavelet_Tracker{
 				MachineParameterControl control = controls[i];
 				if (control!=null && control.windowControl==c){
 					// update the object associated with this control
-					control.parameter = machine.findParameter(control.parameter.parameterName);
-					return control.parameter;
+					MachineParameter found = machine.findParameter(control.parameter.parameterName);
+					if (found!=null) control.parameter = found;
+					return found;
 				}
 			}
 			return null;

@@ -53,7 +53,7 @@ namespace Wavelet_Tracker
 				for(int i=selStartX;i<=selEndX;i++)
 				{
 					string target=editTracks[i].trackTarget.parameterName;
-					ArrayList indexNodes=App.shortcuts.getTrackData(editTracks[0].trackRoot,target);
+					ArrayList indexNodes=App.shortcuts.getTrackData(editTracks[i].trackRoot,target);
 					
 					//get endpoints
 					CompositionNode startNode=null;
