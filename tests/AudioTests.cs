@@ -170,5 +170,16 @@ namespace Wavelet_Tracker.Tests
 			ticks = TickGenerator.generatePatternTickTimes(node("Pattern", "Pattern Length", 4), ROW, 1000);
 			Assert.Equal(new long[] { 1000, 1000 + ROW, 1000 + 2 * ROW, 1000 + 3 * ROW, 1000 + 4 * ROW }, Array.ConvertAll(ticks, t => t.time));
 		}
+
+		[Fact]
+		public void removingAKeyFromTheEventTreeTakesItsDuplicatesAndKeepsThoseOfTheNodeMovedUp()
+		{
+			AVLDictionary tree = new AVLDictionary();
+			tree.insert("a", 20); tree.insert("a2", 20); tree.insert("b", 10); tree.insert("b2", 10); tree.insert("c", 30);
+			Assert.Equal("a", tree.remove(20));
+			string[] left = Array.ConvertAll(tree.dump(false).ToArray(), n => (string)((AVLNode)n).data + "@" + ((AVLNode)n).index);
+			Array.Sort(left, StringComparer.Ordinal);
+			Assert.Equal(new string[] { "b2@10", "b@10", "c@30" }, left);
+		}
 	}
 }

@@ -58,6 +58,18 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		[Fact]
+		public void openingAFileThatCantBeReadSaysSoAndKeepsTheComposition() {
+			App.shortcuts.setCompositionName("Kept");
+			string file = App.composition.compositionFilename, saved = tree(App.composition.head);
+
+			App.loadFile(dir + "missing.wtm");
+
+			Assert.Equal(saved, tree(App.composition.head));
+			Assert.Equal(file, App.composition.compositionFilename);
+			Assert.StartsWith("Error!: Unable to open '" + dir + "missing.wtm'", (string)Assert.Single(gui.messages));
+		}
+
+		[Fact]
 		public void newLoadsTheDefaultCompositionUnderAFreeUntitledName() {
 			string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(desktop);
@@ -127,6 +139,10 @@ namespace Wavelet_Tracker.Tests
 			Assert.Equal(50000000L, (long)App.audio.getPreference("Buffer Latency"));
 			Assert.Equal(dir + "rec = here", (string)App.audio.getPreference("Recording Directory"));
 			Assert.Equal(1.24, (double)App.window.getPreference("Font Scale"));
+
+			// asking whether a configuration exists makes none
+			Assert.False(Preferences.configExists("Never Made"));
+			Assert.False(Preferences.configExists("Never Made"));
 		}
 
 		[Fact]

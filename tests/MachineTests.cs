@@ -47,6 +47,11 @@ namespace Wavelet_Tracker.Tests
 			Assert.EndsWith("Broken.machine", broken.machineFilename);
 			Assert.Contains("Compiler Errors", broken.errorString);
 			Assert.StartsWith("FAILED: ", broken.ToString());
+
+			// a helper class may come before the machine class
+			MachineDefinition helped = MachineCatalogue.getDefFromString(MachineCatalogue.getBasicMachineText("default")
+				.Replace("public class EventBasedMachine", "class Helper {}\npublic class EventBasedMachine"), "Helped.machine");
+			Assert.Equal("[NO ERROR]", helped.errorString);
 		}
 
 		[Fact]
@@ -102,6 +107,24 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		[Fact]
+		public void theWorkOrderTakesAWireFromOutsideALoopAndHoldsBackTheWiresThatCloseLoops()
+		{
+			withTemplates();
+			for (int i = 0; i < 5; i++) App.shortcuts.insertMachine(0.1f * i, 0.1f, def("Event Based"));
+			App.shortcuts.getMachine("Event Based #5").setAttribute("Master", true);
+			// #1 feeds the master and loops with #2; #3 feeds #1 and loops with #4
+			foreach (string wire in new string[] { "1-5", "1-2", "2-1", "3-1", "3-4", "4-3" })
+				App.shortcuts.addWire("Event Based #" + wire[0], "Out", "Event Based #" + wire[2], "In");
+			App.compositionChangedRefresh();
+
+			List<string> wires = new List<string>();
+			foreach (MachineWrapper w in App.audio.workOrder)
+				if (w.machine.isWire) wires.Add(w.machine.fromMachine.machineName[13] + "-" + w.machine.toMachine.machineName[13]);
+			Assert.Equal(new string[] { "3-1", "1-5" }, wires.ToArray());
+			Assert.Equal(7, App.audio.workOrder.Length);
+		}
+
+		[Fact]
 		public void aMachineWhosePlugInIsMissingStillShowsWithItsMatchError()
 		{
 			withTemplates();
@@ -135,6 +158,12 @@ namespace Wavelet_Tracker.Tests
 			Assert.Equal(0.25f, m.findParameter("Volume").parameterValue);
 			Assert.Equal(7, m.findParameter("Envelope").parameterValue);
 			Assert.Equal(0, m.findParameter("Waveform").parameterValue);
+
+			// a value kept as a double is read as the float it holds
+			CompositionNode volume = App.shortcuts.getMachine("Simple PCM #1").getChild("Parameters").getChildren("Parameter").Find(n => (string)n.getAttribute("Name") == "Volume");
+			volume.setAttribute("Value", 0.75);
+			App.compositionChangedRefresh();
+			Assert.Equal(0.75f, App.audio.findMachineReflection("Simple PCM #1").findParameter("Volume").parameterValue);
 		}
 
 		[Fact]

@@ -107,6 +107,15 @@ namespace Wavelet_Tracker.Tests
 		}
 
 		[Fact]
+		public unsafe void anEnvelopeHoldsItsLastValuePastItsLastPoint()
+		{
+			EnvelopeSample env = (EnvelopeSample)newSampleOf("PAHDSRO");
+			env.PAHDSRO_Values[6] = 0.5f;
+			PCMEvent e = (PCMEvent)env.getSampleEvents(env.sampleTime, env.sampleTime + 1000000L)[0];
+			for (int i = 0; i < e.bufferLength; i++) Assert.Equal(0.5f, e.data[0][i]);
+		}
+
+		[Fact]
 		public unsafe void pcmEventsStartAtTheFrameOfTheirTimeAndAreSilentPastTheEnd()
 		{
 			App.samples.loadSample(4, writeWav("events.wav"));

@@ -26,7 +26,10 @@ namespace Wavelet_Tracker {
 			AVLDictionary remainder = new AVLDictionary();
 			AVLNode currNode = head;
 			getEventsRecursive(key, remove, currNode, list, remainder);
-			if (remove) head = remainder.head;
+			if (remove) {
+				head = remainder.head;
+				size = remainder.size;
+			}
 			return list;
 			
 		}
@@ -60,7 +63,10 @@ namespace Wavelet_Tracker {
 			ArrayList list = new ArrayList();
 			AVLNode node = head;
 			dumpRecursive(node, list);
-			if (clear) head = null;
+			if (clear) {
+				head = null;
+				size = 0;
+			}
 			return list;
 		}
 		private void dumpRecursive(AVLNode currNode, ArrayList list) {
@@ -272,9 +278,12 @@ namespace Wavelet_Tracker {
 				if (node.left != null) {
 					bool shrink = findHighest(node.left, node);
 					Object oldObj = node.data;
+					AVLNode oldDown = node.down;
 					node.data = last.data;
 					node.index = last.index;
+					node.down = last.down;
 					last.data = oldObj;
+					last.down = oldDown;
 					if (shrink) {
 						return shrinkLeft(node, parent);
 					}
@@ -283,9 +292,12 @@ namespace Wavelet_Tracker {
 				} else if (node.right != null) {
 					bool shrink = findLowest(node.right, node);
 					Object oldObj = node.data;
+					AVLNode oldDown = node.down;
 					node.data = last.data;
 					node.index = last.index;
+					node.down = last.down;
 					last.data = oldObj;
+					last.down = oldDown;
 					if (shrink) {
 						return shrinkRight(node, parent);
 					}

@@ -16,7 +16,7 @@ namespace Wavelet_Tracker {
 				for (int i = 0; i < numChannels; i++) {
 					UnsafeMemAllocator.Allocator.retMemory((void*) data[i], bufferLength);
 				}
-				samplesAllocated -= numChannels * bufferLength;
+				System.Threading.Interlocked.Add(ref samplesAllocated, -numChannels * bufferLength);
 			}
 		}
 
@@ -31,7 +31,7 @@ namespace Wavelet_Tracker {
 				for (int i = 0; i < numChannels; i++) {
 					UnsafeMemAllocator.Allocator.retMemory((void*) data[i], bufferLength);
 				}
-				samplesAllocated -= numChannels * bufferLength;
+				System.Threading.Interlocked.Add(ref samplesAllocated, -numChannels * bufferLength);
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace Wavelet_Tracker {
 					data[channel][sample] = buffer.buffer[channel, sample];
 				}
 			}
-			samplesAllocated += 2048;
+			System.Threading.Interlocked.Add(ref samplesAllocated, 2048);
 		}
 
 		public PCMEvent(long start, long end, int numChannels, int sampleRate): base(start, end, EventType.AUDIO_PCM) {
@@ -66,7 +66,7 @@ namespace Wavelet_Tracker {
 				data[i] = (float*) UnsafeMemAllocator.Allocator.getMemory(bufferLength);
 			}
 			this.numChannels = numChannels;
-			samplesAllocated += numChannels * bufferLength;
+			System.Threading.Interlocked.Add(ref samplesAllocated, numChannels * bufferLength);
 		}
 
 		public PCMEvent(long start, long end, int numChannels, int bufferLength, bool dummy): base(start, end, EventType.AUDIO_PCM) {
@@ -76,7 +76,7 @@ namespace Wavelet_Tracker {
 				data[i] = (float*) UnsafeMemAllocator.Allocator.getMemory(bufferLength);
 			}
 			this.numChannels = numChannels;
-			samplesAllocated += numChannels * bufferLength;
+			System.Threading.Interlocked.Add(ref samplesAllocated, numChannels * bufferLength);
 		}
 
 		public override string ToString() {

@@ -77,11 +77,16 @@ namespace Wavelet_Tracker
 		}
 
 		/// <summary>
-		/// Replaces the composition with the one in the file and rebuilds everything.
+		/// Replaces the composition with the one in the file and rebuilds everything; a file that can't be read is reported.
 		/// </summary>
 		public static void loadFile(string fullPath) {
 			string[] parts = decomposePath(fullPath);
-			composition.deserialise(parts[0], parts[1]);
+			try {
+				composition.deserialise(parts[0], parts[1]);
+			} catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
+				window.showMessage("Unable to open '" + fullPath + "':\r\n\r\n" + e.Message, "Error!");
+				return;
+			}
 			window.nameString = shortcuts.getCompositionName();
 			compositionChangedRefresh();
 		}

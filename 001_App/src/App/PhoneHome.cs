@@ -19,7 +19,7 @@ namespace Wavelet_Tracker
                 writer.WriteLine(message);
                 writer.Flush();
                 StreamReader reader = new StreamReader(client.GetStream());
-                ret = reader.ReadLine();
+                ret = reader.ReadLine() ?? defaultReply;
                 client.Client.Close();
                 return ret;
             } catch (Exception) { }
@@ -31,7 +31,7 @@ namespace Wavelet_Tracker
                 writer.WriteLine(message);
                 writer.Flush();
                 StreamReader reader = new StreamReader(client.GetStream());
-                ret = reader.ReadLine();
+                ret = reader.ReadLine() ?? defaultReply;
                 client.Client.Close();
             }
             catch (Exception) { }

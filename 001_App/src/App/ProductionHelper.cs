@@ -73,7 +73,7 @@ namespace Wavelet_Tracker
                     // all loops are closed!
                     bool doAdd = false;
                     if (numOutgoingOnBestCandidate > 0) { 
-                        doAdd = testForLoopback(wire);
+                        doAdd = !testForLoopback(wire);
                     } else doAdd = true;
                 
                     if (doAdd) {
@@ -93,20 +93,22 @@ namespace Wavelet_Tracker
         private static bool testForLoopback(MachineParameterisedBase wire) {
             MachinePlaybackBase target = wire.toMachine;
             Logger.write("Testing for loopback starting at "+target.ToString(), "woAdd");
-            bool t = testForLoopbackRecursive(wire, target);
+            bool t = testForLoopbackRecursive(wire, target, new ArrayList());
             return t;
         }
 
         // recursive loopback checker
-        private static bool testForLoopbackRecursive(MachineParameterisedBase currentWire, MachinePlaybackBase targetMachine) {
+        private static bool testForLoopbackRecursive(MachineParameterisedBase currentWire, MachinePlaybackBase targetMachine, ArrayList visited) {
             MachinePlaybackBase checkMachine = currentWire.fromMachine;
             if (checkMachine == targetMachine) return true;
+            if (visited.Contains(checkMachine)) return false;
+            visited.Add(checkMachine);
             Logger.write("Testing for loopback at "+checkMachine.ToString(), "woAdd");
             // for each of this machine's input wires, check their source
             ArrayList wires = reflection.getMachineConnectors();
             for (int j=0; j<wires.Count; j++) {
                 MachineParameterisedBase wire = (MachineParameterisedBase)wires[j];
-                if (wire.toMachine == checkMachine && testForLoopbackRecursive(wire, targetMachine)) return true;
+                if (wire.toMachine == checkMachine && testForLoopbackRecursive(wire, targetMachine, visited)) return true;
             }
             return false;
         }

@@ -158,8 +158,11 @@ namespace Wavelet_Tracker {
         public void record() {
             lock (recorder) {
                 if (isRecording) recorder.stop();
-                else recorder.start();
-                isRecording = !isRecording;
+                else {
+                    recorder.start();
+                    if (recorder.libsndfileOut == IntPtr.Zero) App.window.showMessage("Unable to make a file to record to, in the recording directory or on the desktop.", "Error!");
+                }
+                isRecording = recorder.libsndfileOut != IntPtr.Zero;
             }
             showStatus();
         }

@@ -150,8 +150,6 @@ namespace Wavelet_Tracker {
 		    string fileName = compositionPath + compositionFilename;
 		    if (isAutoSave) {
 			    fileName = fileName + ".backups" + Path.DirectorySeparatorChar + autosaveNumber + ".wtm";
-		    } else {
-			    hasChanged = false;
 		    }
 		    Logger.write("Saving composition to '" + fileName + "'", "Composition");
 
@@ -160,9 +158,10 @@ namespace Wavelet_Tracker {
 			    Directory.CreateDirectory(directory);
 		    }
 
-		    StreamWriter writer = File.CreateText(fileName);
-		    if (head != null) doSerialiseRecursive(writer, head, 0); else writer.WriteLine("[EMPTY]");
-		    writer.Close();
+		    using (StreamWriter writer = File.CreateText(fileName)) {
+			    if (head != null) doSerialiseRecursive(writer, head, 0); else writer.WriteLine("[EMPTY]");
+		    }
+		    if (!isAutoSave) hasChanged = false;
 	    }
 
 	    /// <summary>
@@ -195,22 +194,14 @@ namespace Wavelet_Tracker {
 	    /// <param name="path"></param>
 	    /// <param name="file"></param>
 	    public void deserialise(string path, string file) {
+		    string doc;
+		    using (StreamReader reader = File.OpenText(path+file)) doc = reader.ReadToEnd();
             compositionFilename = file;
 		    compositionPath = path;
 
-		    StreamReader reader = null;
-
-		    try {
-			    reader = File.OpenText(path+file);
-		    } catch (Exception) { }
-
-		    if (reader == null) return;
-
 		    head = new CompositionNode("[LOADING]");
 
-		    string doc = reader.ReadToEnd();
 		    char[] chars = doc.ToCharArray();
-		    reader.Close();
 
 		    StringBuilder cursor = new StringBuilder();
 		    bool openAngleFlag = false;

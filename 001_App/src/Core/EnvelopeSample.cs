@@ -71,7 +71,7 @@ namespace Wavelet_Tracker {
 						}
 					}
 
-					if (found) pe.data[0][i] = pe.data[0][i - 1];
+					if (found) pe.data[0][i] = PAHDSRO_Values[numPoints - 1];
 
 					sampleTimeStep += sampleLength;
 				}

@@ -9,7 +9,7 @@ namespace Wavelet_Tracker
 
         public static bool configExists(String configName)
         {
-            return System.IO.File.Exists(fileName(configName));
+            return System.IO.File.Exists(fileName(configName, false));
         }
         public static void createConfig(String configName)
         {
@@ -35,12 +35,12 @@ namespace Wavelet_Tracker
             writeConfigVals(fStream, vals);
             fStream.Close();
         }
-        private static String fileName(String configName) {
+        private static String fileName(String configName, bool create = true) {
             String appFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             System.IO.Directory.CreateDirectory(appFolder + "/VioLet Composer");
             System.IO.Directory.CreateDirectory(appFolder + "/VioLet Composer/config");
             String path = appFolder + "/VioLet Composer/config/" + configName + ".cfg";
-            if(!System.IO.File.Exists(path))
+            if(create && !System.IO.File.Exists(path))
                 System.IO.File.Create(path).Close();
             return path;
         }
@@ -55,7 +55,7 @@ namespace Wavelet_Tracker
                 String[] lines = allText.Split('\n');
                 foreach (String line in lines)
                 {
-                    String[] sides = line.Split(new Char[] {'='});
+                    String[] sides = line.Split(new Char[] {'='}, 2);
                     if (sides.Length == 2)
                     {
                         list.Add(sides[0]);

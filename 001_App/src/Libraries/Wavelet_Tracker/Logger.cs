@@ -10,6 +10,7 @@ namespace Wavelet_Tracker
 		private int maxCapacity = 100000;
 
 		private string tableHeader = "<tr><td width='66%'><b>Message</b></td><td><b>Method</b></td><td><b>Channel</b></td><td><b>Thread</b></td></tr>";
+		private string listHeader = "<tr><td><b>ID</b></td><td><b>Parent</b></td><td><b>Channel</b></td><td><b>Thread</b></td><td width='66%'><b>Message</b></td><td><b>Method</b></td></tr>";
 
 		private System.Collections.Queue strings = new System.Collections.Queue();
 
@@ -31,7 +32,7 @@ namespace Wavelet_Tracker
 			StreamWriter sw = Logger.startLogFile(Logger.logFile, "log.html");
 			
 			sw.WriteLine("<html><body><font face='arial'><table border=1>");
-			sw.WriteLine(tableHeader);
+			sw.WriteLine(listHeader);
 			
 			for(int i=0; i<a.Length; i++)
 			{
@@ -71,7 +72,7 @@ namespace Wavelet_Tracker
 				caller = caller.Split('.')[0];
 				sw = Logger.startLogFile(Logger.logFile + @"Classes\", caller + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
-				sw.WriteLine(tableHeader);
+				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
 				{
 					LogEntry se = (LogEntry)a[j];
@@ -88,7 +89,7 @@ namespace Wavelet_Tracker
 				string caller = (string)callers[i];
 				sw = Logger.startLogFile(Logger.logFile + @"Methods\", caller + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
-				sw.WriteLine(tableHeader);
+				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
 				{
 					LogEntry se = (LogEntry)a[j];
@@ -105,7 +106,7 @@ namespace Wavelet_Tracker
 				string channel = (string)channels[i];
 				sw = Logger.startLogFile(Logger.logFile + @"Channels\", channel + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
-				sw.WriteLine(tableHeader);
+				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
 				{
 					LogEntry se = (LogEntry)a[j];

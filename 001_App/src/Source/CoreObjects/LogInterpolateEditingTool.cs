@@ -71,7 +71,7 @@ namespace Wavelet_Tracker
 					//we need two endpoints before we can do anything.
 					if(startNode==null || endNode==null)
 					{
-						return;
+						continue;
 					}
 					
 					//if it's continuous

@@ -134,7 +134,10 @@ namespace Wavelet_Tracker
             }
             catch (Exception e)
             {
-
+                MachineDefinition def = new MachineDefinition();
+                def.machineFilename = machineFile;
+                def.errorString = "Unable to read the machine file.\n\n" + e.ToString();
+                return def;
             }
             return getDefFromString(machineCode,machineFile);
         }
@@ -205,7 +208,8 @@ namespace Wavelet_Tracker
             // Test: create an object using reflexxor
             try
             {
-                def.typeName = results.CompiledAssembly.GetModules()[0].GetTypes()[0].FullName;
+                foreach (Type t in results.CompiledAssembly.GetModules()[0].GetTypes())
+                    if (def.typeName == null && typeof(MachineBase).IsAssignableFrom(t) && !t.IsAbstract) def.typeName = t.FullName;
                 test = (MachineBase)results.CompiledAssembly.CreateInstance(def.typeName, true, BindingFlags.Default, null, new object[1] { "TEST!" }, null, null);
                 if (test == null)
                 {
@@ -324,7 +328,7 @@ namespace Wavelet_Tracker
                         closestMatch.matchErrorString = null;
                         Logger.write("Returning an instance of "+closestMatch.toShortString(),"Machines");
                     }
-                    else if (versionmatch || CRCmatch)
+                    else
                     {
                         closestMatch.isExactMatch = false;
                         MachineBase test = new MachineBaseTestImpl(type, author, version);
@@ -373,6 +377,7 @@ namespace Wavelet_Tracker
                 String systemDir = App.getSystemDirectory();
                 StreamReader mxplusfile = File.OpenText(systemDir + System.IO.Path.DirectorySeparatorChar + filebase + ".machine");
                 ret = mxplusfile.ReadToEnd();
+                mxplusfile.Close();
             }
             catch (Exception e)
             {

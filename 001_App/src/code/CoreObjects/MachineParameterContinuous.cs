@@ -59,7 +59,7 @@ namespace Wavelet_Tracker
                 if (node.getAttribute("Value") != null)
                 {
                     parameterNode = node;
-                    parameterValue = (float)node.getAttribute("Value");
+                    parameterValue = System.Convert.ToSingle(node.getAttribute("Value"));
                 }
                 else
                 {

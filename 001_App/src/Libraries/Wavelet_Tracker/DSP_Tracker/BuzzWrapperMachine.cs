@@ -60,6 +60,7 @@ namespace Wavelet_Tracker
 					MachineParameterContinuous paraPlug;
 					paraPlug = new MachineParameterContinuous(mp.Name,0,mp.DefValue/mp.MaxValue);     
 					paraPlug.buzzParam = i;
+					paraPlug.buzzMax = mp.MaxValue;
 					parameters[paras] = paraPlug;
 				}
 				paras = paras + 1;
@@ -71,14 +72,14 @@ namespace Wavelet_Tracker
 				if ((mp.Type == CMPType.Switch || mp.Type == CMPType.Byte))
 				{
 					MachineParameterDiscrete paraPlug;
-					paraPlug = new MachineParameterDiscrete(mp.Name,0,(int)mp.DefValue,(int)mp.MaxValue);
+					paraPlug = new MachineParameterDiscrete(mp.Name,1,(int)mp.DefValue,(int)mp.MaxValue);
 					paraPlug.buzzParam = i;
 					parameters[paras] = paraPlug;
 				}
 				else if(mp.Type == CMPType.Word)
 				{
 					MachineParameterContinuous paraPlug;
-					paraPlug = new MachineParameterContinuous(mp.Name,0,mp.DefValue / mp.MaxValue);
+					paraPlug = new MachineParameterContinuous(mp.Name,1,mp.DefValue / mp.MaxValue);
 					paraPlug.buzzParam = i;
 					paraPlug.buzzMax = mp.MaxValue;
 					parameters[paras] = paraPlug;
