@@ -130,7 +130,7 @@ namespace Wavelet_Tracker {
 		    }
 			if(fileChanged) {
 			    // check we want to change the files...
-			    if(path.Compare(editListPath)!=0) {
+			    if(editListPath==null || path.Compare(editListPath)!=0) {
 				    if(App.window.showQuestion("Are you sure you want to load the code for another machine?\n\nThis will discard the changes you have made to the machine code currently showing.","File Changed")) {
 				        // this one returned yes, leave the path currently set and load the file
 				    } else {
@@ -145,8 +145,7 @@ namespace Wavelet_Tracker {
 			}
 			MachineDefinition machineImpl=null;
 			TreeIter iter;
-			machineList.GetIter(out iter,path);
-			if(path!=null)
+			if(path!=null && machineList.GetIter(out iter,path))
 			{
 				machineImpl=(MachineDefinition)machineList.GetValue(iter, 1);
 			}
@@ -219,6 +218,11 @@ namespace Wavelet_Tracker {
 
 		private void save_Clicked (object o, EventArgs args) {
 			if(fileChanged) {
+			    // no machine loaded: there is no file to save over
+			    if(editingItem==null) {
+			        saveAs_Clicked(o,args);
+			        return;
+			    }
 			    if(!App.window.showQuestion("Are you ABSOLUTELY SURE you want to save the code for this machine over the top of an old machine file?\r\n\r\nThis will overwrite the code for this machine, and may render old compositions (either your own or otherwise) that use this machine UNPLAYABLE, as well as making your own compositions that use this new machine unplayable by other people. If you are creating a fixed or improved version of the machine, you should increment the version number on the machine before saving. It is also advised that you retain old copies of machines since you may wish to play compositions that use older versions of the machine.\r\n\r\nIn short, unless you are in the process of developing a machine and are aware of the above responsibilities for machine coders, you should answer NO.\r\n\r\nThen you may either create your new machine using this one as a template, or increment the version of this machine and use 'SAVE AS' to create a new version of the machine.","Saving Machine - PLEASE READ CAREFULLY")) {
 			        return;
 			    }
@@ -273,6 +277,8 @@ namespace Wavelet_Tracker {
 		
 		private void delete_Clicked (object o, EventArgs args) {
 		    MachineDefinition machine = getSelectedMachineObj();
+		    if(machine==null)
+		        return;
 		    if(!App.window.showQuestion("Do you want to delete the code for '"+machine.toShortString()+"'?\n\nThis may render old compositions (either your own or otherwise) that use this machine UNPLAYABLE.","Delete Machine?")) 
 		        return;
 		    
