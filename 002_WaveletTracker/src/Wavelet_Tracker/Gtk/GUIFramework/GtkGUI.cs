@@ -233,7 +233,7 @@ namespace Wavelet_Tracker
 			int result = dlg.Run();
 			dlg.Destroy();
 
-			if(result == (int)Gtk.ResponseType.Cancel)
+			if(result == (int)Gtk.ResponseType.Cancel || result == (int)Gtk.ResponseType.DeleteEvent)
 				return true;	//We are cancelling
 			else if(result == (int)Gtk.ResponseType.Yes)
 				App.saveFile(null, null, false);

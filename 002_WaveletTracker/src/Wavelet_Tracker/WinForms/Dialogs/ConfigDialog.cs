@@ -111,6 +111,7 @@ namespace Wavelet_Tracker
 
 		private void OKButton_Click(object sender, System.EventArgs e)
 		{
+			bool invalid = false;
 			foreach (object[] row in rows) {
 				Subsystem s = (Subsystem)row[0];
 				SystemPreference pref = (SystemPreference)row[1];
@@ -119,12 +120,14 @@ namespace Wavelet_Tracker
 				if (edit is ComboBox) {
 					if (((ComboBox)edit).SelectedItem != null) val = ((PreferenceOption)((ComboBox)edit).SelectedItem).optionVal;
 				} else if (!edit.Text.Equals(edit.Tag)) {
-					val = Convert.ChangeType(edit.Text, pref.prefValue.GetType(), CultureInfo.InvariantCulture);
+					// text the preference's type cannot take is not stored, and the dialog stays open to show it
+					try { val = Convert.ChangeType(edit.Text, pref.prefValue.GetType(), CultureInfo.InvariantCulture); }
+					catch (FormatException) { invalid = true; } catch (OverflowException) { invalid = true; }
 				}
 				if (val != null && !val.Equals(pref.prefValue)) s.setPreference(pref.prefName, val);
 			}
 			App.shortcuts.reloadCompositionPrefs();
-			Close();
+			if (!invalid) Close();
 		}
 	}
 }

@@ -222,11 +222,16 @@ namespace Wavelet_Tracker
 
 		private void OKButton_Click(object sender, System.EventArgs e)
 		{
+			int length, timeSig, barSig, accent;
+			// a field that is not a whole number keeps the dialog open and the values as they were
+			if(!Int32.TryParse(patternLengthEdit.Text, out length) || !Int32.TryParse(timeSigEdit.Text, out timeSig)
+				|| !Int32.TryParse(barSigEdit.Text, out barSig) || !Int32.TryParse(accentEdit.Text, out accent))
+				return;
 			patternName = patternNameEdit.Text;
-			patternLength = Int32.Parse(patternLengthEdit.Text);
-			patternTimeSig = Int32.Parse(timeSigEdit.Text);
-			patternBarSig = Int32.Parse(barSigEdit.Text);
-			patternAccent = Int32.Parse(accentEdit.Text);
+			patternLength = length;
+			patternTimeSig = timeSig;
+			patternBarSig = barSig;
+			patternAccent = accent;
 			wasCancelled = false;
 			Close();
 			return;
