@@ -528,6 +528,9 @@ namespace Wavelet_Tracker {
 				}
 			}
 			this.rowCount = rowCount;
+			// markers stay inside the table
+			if (startMarker >= rowCount) startMarker = -1;
+			if (endMarker >= rowCount) endMarker = -1;
 			this.QueueDraw();
 		}
 		
@@ -974,7 +977,7 @@ namespace Wavelet_Tracker {
 		/// Handles control key shortcuts: markers and editing tools.
 		/// </summary>
 		/// <param name="keyCode">Key pressed.</param>
-		/// <returns>True if an editing tool matched the key.</returns>
+		/// <returns>True if the key was taken as a shortcut: a marker, an editing tool or an unknown command.</returns>
 		private bool handleToolKey(Gdk.Key keyCode) {
 			if (keyCode == Key.Control_L || keyCode == Key.Control_R)
 				return false;
@@ -1022,7 +1025,7 @@ namespace Wavelet_Tracker {
 				this.controlDown = false;
 				this.shiftDown = false;
 			}
-			return false;
+			return true;
 		}
 		
 		/// <summary>
@@ -1326,7 +1329,7 @@ namespace Wavelet_Tracker {
 		/// <param name="e">Event arguments.</param>
 		private void setStartMarkerClicked (object o, EventArgs e) {
 			int x = ContextMenu.mouseY;
-			this.setStartMarker(this.getRowFromMouseCursor(x));
+			this.setStartMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1336,7 +1339,7 @@ namespace Wavelet_Tracker {
 		/// <param name="e">Event arguments.</param>
 		private void setEndMarkerClicked (object o, EventArgs e) {
 			int x = ContextMenu.mouseY;
-			this.setEndMarker(this.getRowFromMouseCursor(x));
+			this.setEndMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1816,6 +1819,7 @@ namespace Wavelet_Tracker {
 					this.digitPos, out cursorX, out cursorY);
 			
 			g.DrawRectangle(penCursor, cursorX, cursorY, fontWidth, fontHeight);
+			g.Dispose();
 			
 			// This seems to have helped redrawing the table when
 			// selecting a piano roll machine (many different draws can be called on the
@@ -1845,6 +1849,7 @@ namespace Wavelet_Tracker {
 					continue;
 				g2.DrawString(ch.ToString(), f, this.fontBrush, i*fontWidth, 0);
 			}
+			f.Dispose();
 			g2.Dispose();
 			frame.image = image;
 			frame.lastUsed = 0;
@@ -1865,9 +1870,11 @@ namespace Wavelet_Tracker {
 			RectangleF dstRec = new RectangleF(0, 0, width, headerY);
 			
 			g2.FillRectangle(rowBrushNormal, 0, 0, width, headerY);
+			System.Drawing.Font f = new System.Drawing.Font("", 7.0F);
 			g2.DrawString(column.trackInfo.trackTarget+" : "+
 					column.trackInfo.trackName,
-					new System.Drawing.Font("", 7.0F), fontBrush, dstRec);
+					f, fontBrush, dstRec);
+			f.Dispose();
 			g2.Dispose();
 			return image;
 		}
@@ -1886,12 +1893,14 @@ namespace Wavelet_Tracker {
 			
 			Image image = new Bitmap(width, height);
 			Graphics g2 = Graphics.FromImage(image);
+			System.Drawing.Font f = new System.Drawing.Font("", 9.0F);
 			
 			for (int i=0; i<rowCount; i++) {
 				Brush brush = GetBrushColorFromRow(i, -1);
 				g2.FillRectangle(brush, 0, i*fontHeight, width, fontHeight);
-				g2.DrawString(i.ToString(), new System.Drawing.Font("", 9.0F), fontBrush, 0, i*fontHeight);
+				g2.DrawString(i.ToString(), f, fontBrush, 0, i*fontHeight);
 			}
+			f.Dispose();
 			g2.Dispose();
 			return image;
 		}

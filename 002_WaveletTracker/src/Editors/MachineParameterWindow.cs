@@ -8,6 +8,7 @@ namespace Wavelet_Tracker{
 
 		string machineName;
 		MachineParameterControl[] controls=null;
+		uint timer;
 
 		// constructor
 		public MachineParameterWindow(string machineName):base(machineName, (Gtk.Window)App.window.getWindowHandle(), DialogFlags.DestroyWithParent | DialogFlags.NoSeparator){
@@ -21,7 +22,7 @@ namespace Wavelet_Tracker{
 			InitialiseComponents();
 
 			this.ShowAll();
-			GLib.Timeout.Add(101, new GLib.TimeoutHandler(runWindow));
+			timer = GLib.Timeout.Add(101, new GLib.TimeoutHandler(runWindow));
 		}
 
 		// Called by autoupdate every 101ms
@@ -161,6 +162,7 @@ namespace Wavelet_Tracker{
 
 		// closed
 		void MachineParameterWindow_Closing(object sender, EventArgs e){
+			GLib.Source.Remove(timer);
 			App.window.machineWindowClosing(this);
 		}
 

@@ -104,11 +104,13 @@ namespace Wavelet_Tracker {
 
 		// process mouse click
 		protected override bool OnButtonPressEvent(EventButton evnt) {
-			// destroy ourselves then cleanup parent (WiringEditor) is notified.
-			Destroy();
 			int y = (int)evnt.Y;
 
 			int items = (y - IMAGE_SIZE) / ITEM_SIZE;
+			// the first and last rows of a long menu hold its scroll arrows, not items: a click there keeps the menu open
+			if (menuItems.Count > MAX_ITEMS && (items <= 0 || items >= MAX_ITEMS - 1)) return false;
+			// destroy ourselves then cleanup parent (WiringEditor) is notified.
+			Destroy();
 			items += displayOffset;
 
 			if (items >= 0 && items < menuItems.Count) {
