@@ -132,9 +132,10 @@ namespace Wavelet_Tracker{
 				Gdk.Rectangle bounds = Allocation;
 
 				if (mouseX>=3 && mouseX<=bounds.Width-3 && mouseY>=3 && mouseY<=bounds.Height-3){
-					int pixMin = Math.Min((int)(pressX/timeMult), (int)(mouseX/timeMult));
-					int pixMax = Math.Max((int)((pressX+1)/timeMult), (int)((mouseX+1)/timeMult));
-					double val = (double)(valueOffset-mouseY) / (double)(valueOffset);
+					// the wave is drawn inside a 3 pixel border
+					int pixMin = Math.Min((int)((pressX-3)/timeMult), (int)((mouseX-3)/timeMult));
+					int pixMax = Math.Max((int)((pressX-2)/timeMult), (int)((mouseX-2)/timeMult));
+					double val = (double)(valueOffset-(mouseY-3)) / (double)(valueOffset);
 					for (int i=pixMin;i<pixMax;i++){
 						if (i>=0 && i<1024){
 							sample.sampleData[i] = (float)val;

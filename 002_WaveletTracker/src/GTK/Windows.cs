@@ -910,6 +910,10 @@ namespace Wavelet_Tracker{
 
             hitbox = new Rectangle( (int)( midX - size*0.75 ), (int)( midY - size*0.75 ), (int)( size*1.5 ), (int)( size*1.5 ) );
 
+            drawPen.Dispose();
+            drawBrush.Dispose();
+            hoverBrush.Dispose();
+
         }
 
     }

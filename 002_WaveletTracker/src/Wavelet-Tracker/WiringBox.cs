@@ -97,6 +97,7 @@ namespace Wavelet_Tracker {
 					boxImage.Width!=owner.machXSize ||
 					boxImage.Height!=owner.machYSize) {
 
+				invalidateImage();
 				boxImage = drawImage(isMasterMachine,owner.machXSize,owner.machYSize);
 			}
 
@@ -118,15 +119,15 @@ namespace Wavelet_Tracker {
 
 			//is it a machine?
 			if(m!=null) {
-				Brush brush = boxBrush(((MachinePlaybackBase)m).machineLimitations);
-				if(isMasterMachine)
-					brush = mboxBrush;
+				Brush brush = isMasterMachine ? mboxBrush : boxBrush(((MachinePlaybackBase)m).machineLimitations);
 				g.FillRectangle(brush,0,0,boxArea.Width,boxArea.Height);
-				Brush back = backBrush(((MachinePlaybackBase)m).machineLimitations);
-				if(isMasterMachine)
-					back = mbackBrush;
+				Brush back = isMasterMachine ? mbackBrush : backBrush(((MachinePlaybackBase)m).machineLimitations);
 				g.FillRectangle(back,0,0,inputArea.Width,inputArea.Height);
 				g.FillRectangle(back,inputArea.Width+textArea.Width,0,outputArea.Width,outputArea.Height);
+				if(!isMasterMachine) {
+					brush.Dispose();
+					back.Dispose();
+				}
 				if(App.window!=null) {
 					App.window.recommendedFontSize();
 				}
@@ -134,7 +135,10 @@ namespace Wavelet_Tracker {
 				System.Drawing.StringFormat f = new System.Drawing.StringFormat();
 				f.LineAlignment = System.Drawing.StringAlignment.Center;
 				f.Alignment = System.Drawing.StringAlignment.Center;
-				g.DrawString(machineName,new System.Drawing.Font("",9),new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0,0,0)),new System.Drawing.RectangleF(inputArea.Width,0,textArea.Width,textArea.Height),f);
+				using(System.Drawing.Font font = new System.Drawing.Font("",9))
+				using(Brush text = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0,0,0)))
+					g.DrawString(machineName,font,text,new System.Drawing.RectangleF(inputArea.Width,0,textArea.Width,textArea.Height),f);
+				f.Dispose();
 
 				//draw our input jack areas
 				inputs = ((MachinePlaybackBase)m).inputs;
@@ -207,7 +211,7 @@ namespace Wavelet_Tracker {
 		}
 
 		private void drawJack(Graphics g, Gdk.Rectangle r, MachineConnection jack) {
-			Brush brushToUse = new SolidBrush(Color.Black);
+			Brush brushToUse;
 			if((bool)machineDef.getAttribute("Muted"))
 				brushToUse = muteBrush;
 			else if(jack==hoveringInput || jack==hoveringOutput) {

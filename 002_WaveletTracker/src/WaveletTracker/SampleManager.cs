@@ -174,7 +174,10 @@ namespace Wavelet_Tracker {
                 {
                     App.window.showMessage("Unable to load sample - no sample type could understand the file.", "Sample Load Failed");
                 }
-                App.shortcuts.setCompositionChanged(true);
+                else
+                {
+                    App.shortcuts.setCompositionChanged(true);
+                }
                 this.initialise();
             }
 
@@ -205,7 +208,7 @@ namespace Wavelet_Tracker {
                 App.shortcuts.setCompositionChanged(true);
                 this.initialise();
             }
-
+            newPatternDialog.Dispose();
         }
 
         private void clear_Clicked(object sender, System.EventArgs e)

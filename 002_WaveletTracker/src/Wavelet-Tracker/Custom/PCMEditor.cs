@@ -87,7 +87,7 @@ namespace Wavelet_Tracker {
 			// make new data array, and copy data that is still there into the new array
 			int newSample = 0;
 			for(int oldSample=0; oldSample<sample.sampleLength; ++oldSample) {
-				if(oldSample<startSample || oldSample>endSample) {
+				if(oldSample<startSample || oldSample>=endSample) {
 					for(int c=0; c<sample.numChannels; ++c) {
 						newData[c,newSample] = sample.sampleData[c,oldSample];
 					}
@@ -131,7 +131,7 @@ namespace Wavelet_Tracker {
 			Gdk.Rectangle area = Allocation;
 
 			if(xPos>=3 && xPos<=area.Width-3) {
-				startSelect = endSelect = xPos;
+				startSelect = endSelect = xPos-3;
 				QueueDraw();
 			}
 			return false;
@@ -152,6 +152,7 @@ namespace Wavelet_Tracker {
 					xPos = 0;
 				if(xPos>area.Width)
 					xPos = area.Width;
+				xPos -= 3;	// the selection is kept in drawing co-ordinates, inside the 3 pixel border
 
 				if(xPos<startSelect) {
 					startSelect = xPos;

@@ -113,6 +113,7 @@ namespace Wavelet_Tracker {
 			// erase background
 			Brush xBrush = new SolidBrush(System.Drawing.Color.FromArgb(180, 180,180));
 			gWin.FillRectangle(xBrush, new RectangleF(0, 0, width, height));
+			xBrush.Dispose();
 
 			// lets draw!
 			for (int i = 0; i < widgets.Count; i++) {
@@ -123,14 +124,18 @@ namespace Wavelet_Tracker {
 			// tool tip text
 			if (tooltipText != null) {
 				Brush brush = new SolidBrush(System.Drawing.Color.FromArgb(255, 255, 255));
-				gWin.DrawString(tooltipText, new System.Drawing.Font("", 8), brush, 
+				System.Drawing.Font font = new System.Drawing.Font("", 8);
+				gWin.DrawString(tooltipText, font, brush, 
 								tooltopLoc.X, tooltopLoc.Y);
+				font.Dispose();
+				brush.Dispose();
 			}
 
 			// new wires?
 			if (wireDrawPoint.X != -1) {
 				gWin.DrawLine(workPen, wireDrawPoint.X, wireDrawPoint.Y, mouseX, mouseY);
 			}
+			gWin.Dispose();
 
 			Thread.Sleep(5);
 		}
