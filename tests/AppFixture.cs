@@ -60,6 +60,9 @@ namespace Wavelet_Tracker.Tests
 			Directory.CreateDirectory(home);
 			Environment.SetEnvironmentVariable("HOME", home);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
+			// each start leaves an autosave thread that ends within a second of App.isRunning going false; unloading
+			// the tests aborts the ones still running, and each shows the crash dialog, which on a display hangs or crashes
+			AppDomain.CurrentDomain.DomainUnload += delegate { App.isRunning = false; System.Threading.Thread.Sleep(1500); };
 		}
 
 		protected AppTest()

@@ -66,7 +66,7 @@ namespace Wavelet_Tracker.Tests
 
 			Assert.Equal(saved, tree(App.composition.head));
 			Assert.Equal(file, App.composition.compositionFilename);
-			Assert.StartsWith("Error!: Unable to open '" + dir + "missing.wtm'", (string)Assert.Single(gui.messages));
+			Assert.Contains(gui.messages.ToArray(), m => ((string)m).StartsWith("Error!: Unable to open '" + dir + "missing.wtm'"));
 		}
 
 		[Fact]

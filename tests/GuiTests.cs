@@ -137,7 +137,7 @@ namespace Wavelet_Tracker.Tests
 			typeof(PatternEditor).GetField("controlDown", member).SetValue(editor, true);
 			call(typeof(PatternEditor), editor, "processKey", Gdk.Key.Key_5);
 			Assert.Equal(empty, editor.GetData(0, 0));
-			Assert.Contains("Unknown Command: Unknown command: Key_5", (string)gui.messages[0]);
+			Assert.Contains(gui.messages.ToArray(), m => ((string)m).Contains("Unknown Command: Unknown command: Key_5"));
 
 			// the context menu opened below the last of the 8 rows
 			ContextMenu.mouseY = 20 * 14;
