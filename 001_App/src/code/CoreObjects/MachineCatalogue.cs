@@ -209,7 +209,7 @@ namespace Wavelet_Tracker
             try
             {
                 foreach (Type t in results.CompiledAssembly.GetModules()[0].GetTypes())
-                    if (def.typeName == null && typeof(MachineBase).IsAssignableFrom(t) && !t.IsAbstract) def.typeName = t.FullName;
+                    if (typeof(MachineBase).IsAssignableFrom(t) && !t.IsAbstract) { def.typeName = t.FullName; break; }
                 test = (MachineBase)results.CompiledAssembly.CreateInstance(def.typeName, true, BindingFlags.Default, null, new object[1] { "TEST!" }, null, null);
                 if (test == null)
                 {
