@@ -4,7 +4,7 @@
 set -e
 args=(); for a in "$@"; do args+=("$(realpath -m -- "$a")"); done
 cd "$(dirname "$0")"
-dotnet build 002_WaveletTracker/WaveletTracker.csproj -nologo -v q
+dotnet build WaveletTracker/WaveletTracker.csproj -nologo -v q
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
 if ! pgrep -x jackd >/dev/null; then
