@@ -96,9 +96,9 @@ namespace Wavelet_Tracker
 				return;
 			}
 			MachineBase machineImpl=getSelectedMachine();
-			CompositionNode arrangement = (CompositionNode)App.shortcuts.getArrangementRoot();
-			CompositionNode machine=(CompositionNode)arrangement.getChild("Machine Commands");
-			ArrayList children=machine.getChildren();
+			CompositionNode arrangement = App.shortcuts.getArrangementRoot();
+			CompositionNode machineCommands=arrangement.getChild("Machine Commands");
+			ArrayList children=machineCommands.getChildren();
 			
 			ArrayList trackNameList=new ArrayList();
 			for(int i=0; i<children.Count; i++) {
@@ -128,8 +128,8 @@ namespace Wavelet_Tracker
 			// now insert the machines and patterns
 			CompositionNode newTrack=new CompositionNode("Machine Track");
 			newTrack.setAttribute("Track Name",name);
-			newTrack.setAttribute("Machine Name",(string)machineImpl.machineName);
-			machine.addChild(newTrack);
+			newTrack.setAttribute("Machine Name",machineImpl.machineName);
+			machineCommands.addChild(newTrack);
 			
 			setupColumns();
 		}
@@ -322,18 +322,18 @@ namespace Wavelet_Tracker
 			
 			CompositionNode track=null;
 			ArrayList children=null;
-			object dataTouse=null;
+			object dataToUse=null;
 			for(int i=0; i<targetTracks.Count; i++) {
 				track=targetTracks[i];
 				if(trackName.Equals(track.getAttribute("Track Name")) &&
 				    parameterName.Equals(track.getAttribute("Machine Name"))) {
 				    children= track.getChildren();
-				    dataTouse=(string)e.newValue;
+				    dataToUse=(string)e.newValue;
 					i=targetTracks.Count;
 				} else
 				if(track.name.Equals(parameterName)) {
 					children=track.getChildren();
-					dataTouse=(int)e.newValue;
+					dataToUse=(int)e.newValue;
 					master=true;
 					i=targetTracks.Count;
 				}
@@ -355,7 +355,7 @@ namespace Wavelet_Tracker
 			}
 
 			if(master) {
-			    int value=(int)dataTouse;
+			    int value=(int)dataToUse;
 			    
 			    
 			    
@@ -388,11 +388,11 @@ namespace Wavelet_Tracker
 			    } else {
 			        CompositionNode rowEvent=new CompositionNode("Track Command");
 			        rowEvent.setAttribute("Index",ypos);
-			        rowEvent.setAttribute(parameterName, dataTouse);
+			        rowEvent.setAttribute(parameterName, dataToUse);
 			        track.addChild(rowEvent);
 			    }
 			} else {
-			    string patternName=(string)dataTouse;
+			    string patternName=(string)dataToUse;
                 // leave if this is a blank setting
                 if(patternName.Equals("")) {
                     return;
