@@ -660,7 +660,7 @@ namespace Wavelet_Tracker{
 			}
 
 			FileChooserDialog chooser = new FileChooserDialog("Open File...",
-					(Gtk.Window)((GtkWindow)App.window.getWindowHandle()),
+					(GtkWindow)App.window.getWindowHandle(),
 					FileChooserAction.Open );
 
 			chooser.Filter = new FileFilter();
@@ -717,12 +717,12 @@ namespace Wavelet_Tracker{
 
 			string name = App.shortcuts.getCompositionName();
 			int length = App.shortcuts.getArrangementLength();
-			int sbars = App.shortcuts.getArrangementBarSig();
-			int scells = App.shortcuts.getArrangementSectionSig();
+			int barSig = App.shortcuts.getArrangementBarSig();
+			int sectionSig = App.shortcuts.getArrangementSectionSig();
 			int accent = App.shortcuts.getArrangementAccent();
 
 			ArrangementPropertiesDialog dialog =
-				new ArrangementPropertiesDialog( name, length, sbars, accent, scells );
+				new ArrangementPropertiesDialog( name, length, barSig, accent, sectionSig );
 			dialog.ShowDialog();
 
 			if ( !dialog.wasCancelled ){
