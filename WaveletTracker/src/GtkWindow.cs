@@ -858,12 +858,12 @@ namespace Wavelet_Tracker{
 
         }
 
-        private void drawWire( System.Drawing.Graphics g, Gdk.Point l1, Gdk.Point l2 ){
+        private void drawWire( System.Drawing.Graphics g, Gdk.Point start, Gdk.Point end ){
 
-            int x1 = l1.X;
-            int y1 = l1.Y;
-            int x2 = l2.X;
-            int y2 = l2.Y;
+            int x1 = start.X;
+            int y1 = start.Y;
+            int x2 = end.X;
+            int y2 = end.Y;
 
             System.Drawing.Color white = System.Drawing.Color.FromArgb( 255, 255, 255 );
             System.Drawing.Pen drawPen = new System.Drawing.Pen( white );
@@ -881,10 +881,10 @@ namespace Wavelet_Tracker{
             double size = owner.arrowSize;
 
             double angle = 0;
-            double height;
+            double slope;
             if ( x2 != x1 ){
-                height = (double)( y2-y1 ) / (double)( x2-x1 );
-                angle = Math.Atan( height );
+                slope = (double)( y2-y1 ) / (double)( x2-x1 );
+                angle = Math.Atan( slope );
                 if ( x2 > x1 ){
                     angle += Math.PI;
                 }
@@ -898,9 +898,9 @@ namespace Wavelet_Tracker{
 
             System.Drawing.Point[] ps = new System.Drawing.Point[3];
             for ( int i = 0; i < 3; i++ ){
-                int tn = midX+(int)( Math.Cos( angle+Math.PI*(i*2/3.0) ) * size );
-                int tm = midY+(int)( Math.Sin( angle+Math.PI*(i*2/3.0) ) * size );
-                ps[i] = new System.Drawing.Point( tn, tm );
+                int pointX = midX+(int)( Math.Cos( angle+Math.PI*(i*2/3.0) ) * size );
+                int pointY = midY+(int)( Math.Sin( angle+Math.PI*(i*2/3.0) ) * size );
+                ps[i] = new System.Drawing.Point( pointX, pointY );
             }
             if ( hovering ){
                 g.FillPolygon( hoverBrush, ps );
