@@ -434,14 +434,14 @@ namespace Wavelet_Tracker{
 
 			String s = "";
             if ( App.window.totalTime != _totalTime || App.window.playTime != _playTime ){
-                long l = App.window.playTime;
+                long played = App.window.playTime;
                 long total = App.window.totalTime;
-                _playTime = l;
+                _playTime = played;
                 _totalTime = total;
 
-                if ( l >= 0 ){
-                    int seconds = (int)( l / 1000000000 );
-                    int nano = (int)( l % 1000000000 );
+                if ( played >= 0 ){
+                    int seconds = (int)( played / 1000000000 );
+                    int nano = (int)( played % 1000000000 );
                     int minutes = seconds / 60;
                     seconds = seconds % 60;
                     nano = nano / 10000000;
