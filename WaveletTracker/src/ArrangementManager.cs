@@ -36,7 +36,7 @@ namespace Wavelet_Tracker
 			machineList=new ListStore(typeof(string),typeof(object));
 			machineListWidget=new TreeView(machineList);
         	machineListWidget.AppendColumn("Machines",new CellRendererText(),"text",0);
-			machineListWidget.CursorChanged+=new EventHandler(machineList_RowActivated);
+			machineListWidget.CursorChanged+=new EventHandler(machineList_CursorChanged);
 			machineListWidget.EnableSearch=false;
         	machineListWidget.HeightRequest=200;
         	scroller.Add(machineListWidget);
@@ -174,7 +174,7 @@ namespace Wavelet_Tracker
 		/// </summary>
 		/// <param name="o">The object calling the method. In this case the treeview list.</param>
 		/// <param name="args">The arguments are nothing in this case.</param>
-		private void machineList_RowActivated (object o, EventArgs args)
+		private void machineList_CursorChanged (object o, EventArgs args)
 		{
 			MachineBase machineImpl=getSelectedMachine();
 			if(machineImpl==null) {
@@ -309,9 +309,9 @@ namespace Wavelet_Tracker
 			string parameterName=e.targetTrack.trackTarget.parameterName;
 			string trackName=e.targetTrack.trackName;
 			int ypos=e.yPos;
-			CompositionNode header=App.shortcuts.getArrangementRoot();
-			CompositionNode machineCommands=header.getChild("Machine Commands");
-			CompositionNode masterCommands=header.getChild("Master Commands");
+			CompositionNode arrangement=App.shortcuts.getArrangementRoot();
+			CompositionNode machineCommands=arrangement.getChild("Machine Commands");
+			CompositionNode masterCommands=arrangement.getChild("Master Commands");
 			
 			List<CompositionNode> targetTracks=machineCommands.getChildren("Machine Track");
 			foreach(CompositionNode n in masterCommands.getChildren()) {

@@ -687,11 +687,11 @@ namespace Wavelet_Tracker{
 
 		public static void saveAsPressed( object obj, EventArgs args ) {
 
-			string file_name = App.window.chooseSaveFile( "*.wtm", App.shortcuts.getCompositionDir() );
+			string fileName = App.window.chooseSaveFile( "*.wtm", App.shortcuts.getCompositionDir() );
 
-			if ( file_name != null ){
+			if ( fileName != null ){
 
-				string[] parts = App.decomposePath( file_name );
+				string[] parts = App.decomposePath( fileName );
 				if ( !parts[1].EndsWith( ".wtm", StringComparison.InvariantCultureIgnoreCase ) ){
 					parts[ 1 ] = parts[ 1 ]+".wtm";
 				}
