@@ -24,8 +24,7 @@ namespace Wavelet_Tracker {
 		public ArrayList getEventsBefore(long key, bool remove) {
 			ArrayList list = new ArrayList();
 			AVLDictionary remainder = new AVLDictionary();
-			AVLNode currNode = head;
-			getEventsRecursive(key, remove, currNode, list, remainder);
+			getEventsRecursive(key, remove, head, list, remainder);
 			if (remove) {
 				head = remainder.head;
 				size = remainder.size;
@@ -61,8 +60,7 @@ namespace Wavelet_Tracker {
 		/// </summary>
 		public ArrayList dump(bool clear) {
 			ArrayList list = new ArrayList();
-			AVLNode node = head;
-			dumpRecursive(node, list);
+			dumpRecursive(head, list);
 			if (clear) {
 				head = null;
 				size = 0;
@@ -580,13 +578,13 @@ namespace Wavelet_Tracker {
 		/// Compares two string values of floating point numbers using &lt;
 		/// </summary>
 		private bool isLT(string A, string B) {
-			return (new string(A.ToCharArray()).CompareTo(B)) < 0;
+			return A.CompareTo(B) < 0;
 		}
 		/// <summary>
 		/// Compares two string values of floating point numbers using &gt;
 		/// </summary>
 		private bool isGT(string A, string B) {
-			return (new string(A.ToCharArray()).CompareTo(B)) > 0;
+			return A.CompareTo(B) > 0;
 		}
 		/// <summary>
 		/// Returns the count of nodes in this dictionary 
@@ -600,7 +598,7 @@ namespace Wavelet_Tracker {
 		private string ToString(AVLNode t) {
 			string rep = "";
 			if (t == null) {
-				rep = rep + "" + "AVLTree Node Dump: Size - " + size + "\n";
+				rep = rep + "AVLTree Node Dump: Size - " + size + "\n";
 				t = head;
 			}
 			if (t == null) {
