@@ -30,9 +30,9 @@ namespace Wavelet_Tracker {
 
 		public void addData(AVLNode moreData) {
 			if (down != null) {
-				AVLNode newDown = down;
+				AVLNode oldDown = down;
 				down = moreData;
-				moreData.down = newDown;
+				moreData.down = oldDown;
 			} else {
 				down = moreData;
 			}
