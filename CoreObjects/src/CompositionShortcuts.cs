@@ -20,7 +20,7 @@ namespace Wavelet_Tracker
         {
             return composition.isNewComposition;
         }
-        public void setCompositionIsNew()
+        public void setCompositionNotNew()
         {
             composition.isNewComposition = false;
         }
@@ -264,9 +264,9 @@ namespace Wavelet_Tracker
         }
         public void removeArrangementTrackCues(string machName, string trackName)
         {
-            CompositionNode arrId = App.shortcuts.getArrangementRoot();
-            CompositionNode machId = arrId.getChild("Machine Commands");
-            ArrayList children = machId.getChildren();
+            CompositionNode arrangementNode = App.shortcuts.getArrangementRoot();
+            CompositionNode machineCommands = arrangementNode.getChild("Machine Commands");
+            ArrayList children = machineCommands.getChildren();
             for (int i = 0; i < children.Count; i++)
             {
                 CompositionNode track = (CompositionNode)children[i];
@@ -274,7 +274,7 @@ namespace Wavelet_Tracker
                 {
                     if (track.getAttribute("Track Name").Equals(trackName))
                     {
-                        machId.removeChild(track);
+                        machineCommands.removeChild(track);
                     }
                 }
             }
@@ -825,12 +825,12 @@ namespace Wavelet_Tracker
         public CompositionNode  getSampleDef(int sampleNum)
         {
             CompositionNode sampRoot = getSampleRoot();
-            ArrayList sections = sampRoot.getChildren();
-            foreach (CompositionNode section in sections)
+            ArrayList sampleDefs = sampRoot.getChildren();
+            foreach (CompositionNode sampleDef in sampleDefs)
             {
-                if (sampleNum.Equals(section.getAttribute("Sample Number")))
+                if (sampleNum.Equals(sampleDef.getAttribute("Sample Number")))
                 {
-                    return section;
+                    return sampleDef;
                 }
             }
             return null;
