@@ -179,10 +179,10 @@ namespace Wavelet_Tracker {
 
 		    w.WriteLine(indentS + "<" + nodeName + nodeAttsStr + ">");
 
-		    ArrayList childrenA = node.getChildren();
-		    for (int i=0; i<childrenA.Count; i++) {
-			    CompositionNode n = (CompositionNode)childrenA[i];
-			    doSerialiseRecursive(w, n, indent + 1);
+		    ArrayList children = node.getChildren();
+		    for (int i=0; i<children.Count; i++) {
+			    CompositionNode child = (CompositionNode)children[i];
+			    doSerialiseRecursive(w, child, indent + 1);
 		    }
 
 		    w.WriteLine(indentS + "</" + nodeName + ">");
@@ -223,7 +223,7 @@ namespace Wavelet_Tracker {
 					    if (c == '>') {
 						    if (endingTag) {
 							    if (parentStack.Count > 0) {
-								    CompositionNode node = (CompositionNode)parentStack.Pop();								    
+								    parentStack.Pop();								    
 							    } else {
 								    // Weird ending node with no start node???
 								    string cName = uudec(cursor.ToString());
@@ -263,7 +263,7 @@ namespace Wavelet_Tracker {
 							    cursor = new StringBuilder();
 						    } else {
 							    // The starting tag is finished, now just collapse the stack because it's a close tag.
-							    CompositionNode node = (CompositionNode)parentStack.Pop();
+							    parentStack.Pop();
 						    }
 					    } else if (c == '/') {
 						    // This is an ending tag.
@@ -336,7 +336,7 @@ namespace Wavelet_Tracker {
 	    /// <param name="val"></param>
 	    /// <returns></returns>
 	    private string uuenc(string val) {
-		    string str = val.ToString();
+		    string str = val;
 		    str = str.Replace(@"\", @"\b");	// Make sure this one's first!
 		    str = str.Replace(@"<", @"\l");
 		    str = str.Replace(@">", @"\g");
@@ -356,7 +356,7 @@ namespace Wavelet_Tracker {
 	    /// <param name="val"></param>
 	    /// <returns></returns>
 	    private string uudec(string val) {
-		    string str = val.ToString();
+		    string str = val;
 		    str = str.Replace(@"\l", @"<");
 		    str = str.Replace(@"\g", @">");
 		    str = str.Replace(@"\n", "\n");
