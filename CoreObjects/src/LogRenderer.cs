@@ -12,7 +12,7 @@ namespace Wavelet_Tracker
 		private string tableHeader = "<tr><td width='66%'><b>Message</b></td><td><b>Method</b></td><td><b>Channel</b></td><td><b>Thread</b></td></tr>";
 		private string listHeader = "<tr><td><b>ID</b></td><td><b>Parent</b></td><td><b>Channel</b></td><td><b>Thread</b></td><td width='66%'><b>Message</b></td><td><b>Method</b></td></tr>";
 
-		private System.Collections.Queue strings = new System.Collections.Queue();
+		private System.Collections.Queue entries = new System.Collections.Queue();
 
 		private static string toTable(LogEntry entry, string hyperLink)
 		{
@@ -25,11 +25,11 @@ namespace Wavelet_Tracker
 
 		~LogRenderer()
 		{
-			object[] a = strings.ToArray();
+			object[] a = entries.ToArray();
 
-			strings.Clear();
+			entries.Clear();
 
-			StreamWriter sw = Logger.startLogFile(Logger.logFile, "log.html");
+			StreamWriter sw = Logger.startLogFile(Logger.logDirectory, "log.html");
 			
 			sw.WriteLine("<html><body><font face='arial'><table border=1>");
 			sw.WriteLine(listHeader);
@@ -70,7 +70,7 @@ namespace Wavelet_Tracker
 			{
 				string caller = (string)callers[i];
 				caller = caller.Split('.')[0];
-				sw = Logger.startLogFile(Logger.logFile + @"Classes\", caller + " log.html");
+				sw = Logger.startLogFile(Logger.logDirectory + @"Classes\", caller + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
 				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
@@ -87,7 +87,7 @@ namespace Wavelet_Tracker
 			for(int i=0; i<callers.Count; i++)
 			{
 				string caller = (string)callers[i];
-				sw = Logger.startLogFile(Logger.logFile + @"Methods\", caller + " log.html");
+				sw = Logger.startLogFile(Logger.logDirectory + @"Methods\", caller + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
 				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
@@ -104,7 +104,7 @@ namespace Wavelet_Tracker
 			for(int i=0; i<channels.Count; i++)
 			{
 				string channel = (string)channels[i];
-				sw = Logger.startLogFile(Logger.logFile + @"Channels\", channel + " log.html");
+				sw = Logger.startLogFile(Logger.logDirectory + @"Channels\", channel + " log.html");
 				sw.WriteLine("<html><body><font face='arial'><table border=1 width='100%'>");
 				sw.WriteLine(listHeader);
 				for(int j=0; j<a.Length; j++)
@@ -120,7 +120,7 @@ namespace Wavelet_Tracker
 			}
 
 
-            sw = Logger.startLogFile(Logger.logFile, "Stack Trace.html");
+            sw = Logger.startLogFile(Logger.logDirectory, "Stack Trace.html");
             sw.WriteLine("<html><body><font face='arial'>");
 
             doStackTraceLogRecursive(a, null, sw);
@@ -154,19 +154,19 @@ namespace Wavelet_Tracker
                         sw.WriteLine(tableHeader);
                         header = true;
                     }
-                    bool parent = false;
+                    bool hasChildren = false;
                     for (int j = 0; j < array.Length; j++)
                     {
                         LogEntry ccse = (LogEntry)array[j];
                         if (ccse.parentID == cse.msgID && ccse.thread.Equals(cse.thread))
                         {
-                            parent = true;
+                            hasChildren = true;
                             j=array.Length;
                         }
                     }
 
                     string message = cse.message;
-                    if (parent) message = "<a href='#" + cse.thread + cse.msgID + "'>" + cse.message + "</a>";
+                    if (hasChildren) message = "<a href='#" + cse.thread + cse.msgID + "'>" + cse.message + "</a>";
                     sw.WriteLine(toTable(cse, message));
                 }
             }
@@ -187,8 +187,8 @@ namespace Wavelet_Tracker
 
 		public void write(string channel, string caller, string message, int mID, int pID, string th)
 		{
-			strings.Enqueue(new LogEntry(channel, caller, message, mID, pID, th));
-            if (strings.Count > maxCapacity) strings.Dequeue();
+			entries.Enqueue(new LogEntry(channel, caller, message, mID, pID, th));
+            if (entries.Count > maxCapacity) entries.Dequeue();
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Wavelet_Tracker
 		}
 
 		//the absolute directory where the logfile is created
-		public static string logFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)+"\\VioLet Composer\\logs\\";
+		public static string logDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)+"\\VioLet Composer\\logs\\";
 
 		//create a new empty file
 		public static StreamWriter startLogFile(string dir,string file)
