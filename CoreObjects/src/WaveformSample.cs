@@ -21,8 +21,7 @@ namespace Wavelet_Tracker
 		}
 
 		public override Sample newInstance() {
-			Sample sampl = new WaveformSample();
-			return sampl;
+			return new WaveformSample();
 		}
 
 		public override Sample newInstance(CompositionNode sampleDef) {
@@ -34,7 +33,7 @@ namespace Wavelet_Tracker
 		public override unsafe List<SoundEvent> getSampleEvents(long startTime, long endTime) {
             // create an empty event
             List<SoundEvent> res = new List<SoundEvent>();
-            PCMEvent soundTrack = new PCMEvent(startTime, endTime, 1, waveformSize);
+            PCMEvent soundTrack = new PCMEvent(startTime, endTime, 1, sampleRate);
             startTime = (int)((startTime * sampleRate) / 1000000000L);
             for (int i = 0; i < soundTrack.bufferLength; i++)
             {
@@ -52,7 +51,7 @@ namespace Wavelet_Tracker
 		protected override void writeDataToNodeImpl() {
 			StringBuilder data = new StringBuilder();
 			for (int i=0; i<waveformSize; i++) {
-				byte[] sampleBytes = BitConverter.GetBytes((float)sampleData[i]);
+				byte[] sampleBytes = BitConverter.GetBytes(sampleData[i]);
 				for (int j=0; j<4; j++) {
 					// string must be a list of AAs to PPs (counting in a hex-like fashion)
 					byte t = sampleBytes[j];
@@ -82,8 +81,7 @@ namespace Wavelet_Tracker
 						int leastN = least-65;
 						buf[j/2] = (byte)((mostN*16)+leastN);
 					}
-                    float valTest = BitConverter.ToSingle(buf, 0);
-					sampleData[i] = valTest;
+					sampleData[i] = BitConverter.ToSingle(buf, 0);
 					counter += 8;
 				}
 			} catch (Exception e) {
