@@ -49,31 +49,30 @@ namespace Wavelet_Tracker {
 			PCMEvent pe = new PCMEvent(startTime, endTime, 1, 10000);
 
 			if (pe.bufferLength > 0) {
-				long sampleLength = (endTime - startTime) / pe.bufferLength;
-				long sampleTimeStep = startTime;
+				long timeStep = (endTime - startTime) / pe.bufferLength;
+				long time = startTime;
 
 				for (int i=0; i<pe.bufferLength; i++) {
 					// Go through the envelope points and stop when we reach a point where the next envelope pointis AFTER this position
-					bool found = true;
+					bool pastLastPoint = true;
 					for (int j=1; j<numPoints; j++) {
-                        if (sampleTimeStep < PAHDSRO_Times[j]) {
+                        if (time < PAHDSRO_Times[j]) {
 							// We need to interpolate between point [j-1] and point [j]
 							long lowerTime = PAHDSRO_Times[j-1];
 							long upperTime = PAHDSRO_Times[j];
 							float lowerValue = PAHDSRO_Values[j-1];
 							float upperValue = PAHDSRO_Values[j];
-							long deltaTime = upperTime - lowerTime;
 							float deltaValue = upperValue - lowerValue;
-							float delta = (float)(sampleTimeStep - lowerTime) / (float)(upperTime - lowerTime);
+							float delta = (float)(time - lowerTime) / (float)(upperTime - lowerTime);
 							pe.data[0][i] = lowerValue + (deltaValue * delta);
-							found = false;
+							pastLastPoint = false;
 							j = numPoints;
 						}
 					}
 
-					if (found) pe.data[0][i] = PAHDSRO_Values[numPoints - 1];
+					if (pastLastPoint) pe.data[0][i] = PAHDSRO_Values[numPoints - 1];
 
-					sampleTimeStep += sampleLength;
+					time += timeStep;
 				}
 			}
 
@@ -86,34 +85,34 @@ namespace Wavelet_Tracker {
 		/// </summary>
 		override protected void writeDataToNodeImpl() {
 
-			byte[] all2RealVals = new byte[numPoints * (4 + 8)];
+			byte[] pointBytes = new byte[numPoints * (4 + 8)];
 
 			for (int i=0; i<numPoints; i++) {
 				byte[] converted = BitConverter.GetBytes(PAHDSRO_Values[i]);
-				all2RealVals[i*12    ] = converted[0];
-				all2RealVals[i*12 + 1] = converted[1];
-				all2RealVals[i*12 + 2] = converted[2];
-				all2RealVals[i*12 + 3] = converted[3];
+				pointBytes[i*12    ] = converted[0];
+				pointBytes[i*12 + 1] = converted[1];
+				pointBytes[i*12 + 2] = converted[2];
+				pointBytes[i*12 + 3] = converted[3];
 
 				converted = BitConverter.GetBytes(PAHDSRO_Times[i]);
-				all2RealVals[i*12 + 4] = converted[0];
-				all2RealVals[i*12 + 5] = converted[1];
-				all2RealVals[i*12 + 6] = converted[2];
-				all2RealVals[i*12 + 7] = converted[3];
-				all2RealVals[i*12 + 8] = converted[4];
-				all2RealVals[i*12 + 9] = converted[5];
-				all2RealVals[i*12 + 10] = converted[6];
-				all2RealVals[i*12 + 11] = converted[7];
+				pointBytes[i*12 + 4] = converted[0];
+				pointBytes[i*12 + 5] = converted[1];
+				pointBytes[i*12 + 6] = converted[2];
+				pointBytes[i*12 + 7] = converted[3];
+				pointBytes[i*12 + 8] = converted[4];
+				pointBytes[i*12 + 9] = converted[5];
+				pointBytes[i*12 + 10] = converted[6];
+				pointBytes[i*12 + 11] = converted[7];
 			}
 
 			StringBuilder stringBuild = new StringBuilder();
 
-			for (int i=0; i<all2RealVals.Length; i++) {
-				byte b = all2RealVals[i];
-				byte val1 = (byte)(b / 16);
-				byte val2 = (byte)(b % 16);
-				stringBuild.Append((char)(val1 + (int)'A'));
-				stringBuild.Append((char)(val2 + (int)'A'));
+			for (int i=0; i<pointBytes.Length; i++) {
+				byte b = pointBytes[i];
+				byte high = (byte)(b / 16);
+				byte low = (byte)(b % 16);
+				stringBuild.Append((char)(high + 'A'));
+				stringBuild.Append((char)(low + 'A'));
 			}
 
 			sampleNode.setAttribute("Data", stringBuild.ToString());
@@ -132,9 +131,9 @@ namespace Wavelet_Tracker {
 				sampleNode.setAttribute("Points", 7);
 			}
 
-			char[] someVals = ((string)sampleNode.getAttribute("Data")).ToCharArray();
+			char[] dataChars = ((string)sampleNode.getAttribute("Data")).ToCharArray();
 
-			if (numPoints < 1 || numPoints > someVals.Length / 24) {
+			if (numPoints < 1 || numPoints > dataChars.Length / 24) {
 				throw new FormatException("Envelope data does not match its point count.");
 			}
 
@@ -142,17 +141,17 @@ namespace Wavelet_Tracker {
 			PAHDSRO_Values = new float[numPoints];
 
 			for (int j=0; j<numPoints * 12; j+=12) {
-				byte[] all2RealVals = new byte[12];
+				byte[] pointBytes = new byte[12];
 				for (int i=0; i<12; i++) {
-					char ch1 = someVals[(j+i) * 2];
-					char ch2 = someVals[(j+i) * 2 + 1];
+					char highChar = dataChars[(j+i) * 2];
+					char lowChar = dataChars[(j+i) * 2 + 1];
 
-					int i1 = (int)ch1 - (int)'A';
-					int i2 = (int)ch2 - (int)'A';
-					all2RealVals[i] = (byte)((i1 * 16) + i2);
+					int high = highChar - 'A';
+					int low = lowChar - 'A';
+					pointBytes[i] = (byte)((high * 16) + low);
 				}
-				Single val = BitConverter.ToSingle(all2RealVals, 0);
-				long time = BitConverter.ToInt64(all2RealVals, 4);
+				Single val = BitConverter.ToSingle(pointBytes, 0);
+				long time = BitConverter.ToInt64(pointBytes, 4);
 				PAHDSRO_Times[j / 12] = time;
 				PAHDSRO_Values[j / 12] = val;
 			}
