@@ -18,11 +18,11 @@ namespace Wavelet_Tracker {
 					toPaste.setAttribute("Index", cn.yLoc + selStartY);
 					if (target.trackTarget.parameterName.Equals(cn.origin.trackTarget.parameterName)) { // same type
 						if (target.trackTarget.parameterName.Equals("Tempo BPDM")) {
-							CompositionNode roamTempoTrack = App.shortcuts.getTempoBPDMTrackRoot();
-							roamTempoTrack.addChild(toPaste);
+							CompositionNode tempoTrack = App.shortcuts.getTempoBPDMTrackRoot();
+							tempoTrack.addChild(toPaste);
 						} else if (target.trackTarget.parameterName.Equals("Tempo TPDB")) {
-							CompositionNode roamTempoTrack = App.shortcuts.getTempoTPDBTrackRoot();
-							roamTempoTrack.addChild(toPaste);
+							CompositionNode tempoTrack = App.shortcuts.getTempoTPDBTrackRoot();
+							tempoTrack.addChild(toPaste);
 						} else {
 							App.shortcuts.setArrangementTrackCue(target.trackTarget.parameterName, target.trackName, toPaste);
 						}
