@@ -62,9 +62,9 @@ namespace Wavelet_Tracker
 					{
 						if(node.getAttribute("Index")!=null)
 						{
-							int tempForInt=(int)node.getAttribute("Index");
-							if(tempForInt==selStartY) startNode=node;
-							if(tempForInt==selEndY)   endNode=node;
+							int index=(int)node.getAttribute("Index");
+							if(index==selStartY) startNode=node;
+							if(index==selEndY)   endNode=node;
 						}
 					}
 					

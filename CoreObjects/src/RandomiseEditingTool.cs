@@ -81,16 +81,16 @@ namespace Wavelet_Tracker
 					{
 						if(node.getAttribute("Index")!=null)
 						{
-							int tempForInt=(int)node.getAttribute("Index");
-							if(tempForInt==selStartY)
+							int index=(int)node.getAttribute("Index");
+							if(index==selStartY)
 							{
 								startNode=node;
 							}
-							else if(tempForInt==selEndY)
+							else if(index==selEndY)
 							{
 								endNode=node;
 							}
-							else if(tempForInt>selStartY && tempForInt<selEndY)
+							else if(index>selStartY && index<selEndY)
 							{
 								trackRoot.removeChild(node);
 							}
@@ -98,25 +98,25 @@ namespace Wavelet_Tracker
 					}
 
 					//extract start and end values
-					double newStart=0;
-					double newEnd=9999;
+					double startValue=0;
+					double endValue=9999;
 					if(startNode!=null && endNode!=null)
 					{
-						newStart=(int)startNode.getAttribute(target);
-						newEnd=(int)endNode.getAttribute(target);
+						startValue=(int)startNode.getAttribute(target);
+						endValue=(int)endNode.getAttribute(target);
 					}
 					
 					double minVal=0;
-					double maxVal=9999;
-					if(newStart<=newEnd)
+					double range=9999;
+					if(startValue<=endValue)
 					{
-						minVal=newStart;
-						maxVal=newEnd-newStart;
+						minVal=startValue;
+						range=endValue-startValue;
 					}
 					else
 					{
-						minVal=newEnd;
-						maxVal=newStart-newEnd;
+						minVal=endValue;
+						range=startValue-endValue;
 					}
 					
 					
@@ -125,7 +125,7 @@ namespace Wavelet_Tracker
 					{
 						CompositionNode comNode=new CompositionNode("Track Command");
 						comNode.setAttribute("Index",j);
-						comNode.setAttribute(target,(int)(minVal+(rand.NextDouble()*maxVal)));
+						comNode.setAttribute(target,(int)(minVal+(rand.NextDouble()*range)));
 						trackRoot.addChild(comNode);
 					}
 				}
@@ -147,9 +147,9 @@ namespace Wavelet_Tracker
 					{
 						if(node.getAttribute("Index")!=null)
 						{
-							int tempForInt=(int)node.getAttribute("Index");
-							if(tempForInt==selStartY) startNode=node;
-							if(tempForInt==selEndY)   endNode=node;
+							int index=(int)node.getAttribute("Index");
+							if(index==selStartY) startNode=node;
+							if(index==selEndY)   endNode=node;
 						}
 					}
 
@@ -157,25 +157,25 @@ namespace Wavelet_Tracker
 					//generate a bunch of values
 					if(editTracks[i].trackTarget.parameterType==ParameterType.Continuous)
 					{
-						double newStart=0;
-						double newEnd=0.9999;
+						double startValue=0;
+						double endValue=0.9999;
 						if(startNode!=null && endNode!=null)
 						{
-							newStart=(float)startNode.getAttribute("Value");
-							newEnd=(float)endNode.getAttribute("Value");
+							startValue=(float)startNode.getAttribute("Value");
+							endValue=(float)endNode.getAttribute("Value");
 						}
 						
 						double minVal=0;
-						double maxVal=0.9999;
-						if(newStart<=newEnd)
+						double range=0.9999;
+						if(startValue<=endValue)
 						{
-							minVal=newStart;
-							maxVal=newEnd-newStart;
+							minVal=startValue;
+							range=endValue-startValue;
 						}
 						else
 						{
-							minVal=newEnd;
-							maxVal=newStart-newEnd;
+							minVal=endValue;
+							range=startValue-endValue;
 						}
 
 						//randomise and add commands
@@ -184,7 +184,7 @@ namespace Wavelet_Tracker
 							CompositionNode addMe=new CompositionNode("Command");
 							addMe.setAttribute("Parameter",target);
 							addMe.setAttribute("Index",j);
-							addMe.setAttribute("Value",(float)(minVal+(rand.NextDouble()*maxVal)));
+							addMe.setAttribute("Value",(float)(minVal+(rand.NextDouble()*range)));
 							App.shortcuts.setPatternCommand(editTracks[i].patternDef,editTracks[i].trackRoot,addMe);
 						}
 					}
@@ -192,25 +192,25 @@ namespace Wavelet_Tracker
 					//if it's discrete, etc.
 					else if(editTracks[i].trackTarget.parameterType==ParameterType.Discrete)
 					{
-						double newStart=0;
-						double newEnd=999;
+						double startValue=0;
+						double endValue=999;
 						if(startNode!=null && endNode!=null)
 						{
-							newStart=(int)startNode.getAttribute("Value");
-							newEnd=(int)endNode.getAttribute("Value");
+							startValue=(int)startNode.getAttribute("Value");
+							endValue=(int)endNode.getAttribute("Value");
 						}
 						
 						double minVal=0;
-						double maxVal=999;
-						if(newStart<=newEnd)
+						double range=999;
+						if(startValue<=endValue)
 						{
-							minVal=newStart;
-							maxVal=newEnd-newStart;
+							minVal=startValue;
+							range=endValue-startValue;
 						}
 						else
 						{
-							minVal=newEnd;
-							maxVal=newStart-newEnd;
+							minVal=endValue;
+							range=startValue-endValue;
 						}
 						
 						//randomise and add commands
@@ -219,7 +219,7 @@ namespace Wavelet_Tracker
 							CompositionNode addMe=new CompositionNode("Command");
 							addMe.setAttribute("Parameter",target);
 							addMe.setAttribute("Index",j);
-							addMe.setAttribute("Value",(int)(minVal+(rand.NextDouble()*maxVal)));
+							addMe.setAttribute("Value",(int)(minVal+(rand.NextDouble()*range)));
 							App.shortcuts.setPatternCommand(editTracks[i].patternDef,editTracks[i].trackRoot,addMe);
 						}
 					}
