@@ -255,7 +255,7 @@ namespace Wavelet_Tracker {
 			NewMachineDialog d=new NewMachineDialog();
 			int id=d.Run();
 			d.Destroy();
-			if(id!=-5) {
+			if(id!=(int)ResponseType.Ok) {
 				return;
 			}
 			string path = MachineCatalogue.getMachineDirectory()+System.IO.Path.DirectorySeparatorChar+d.machineName+".machine";
