@@ -132,7 +132,7 @@ namespace Wavelet_Tracker{
 						controls[i] = paramControl;
 
 					}else if (param.parameterType==ParameterType.Switch){
-						MachineParameterSwitch mParamDisc = (MachineParameterSwitch)param;
+						MachineParameterSwitch mParamSwitch = (MachineParameterSwitch)param;
 						HScale hs = new HScale(0, 1, 1);
 						hs.Name = param.parameterName;
 						hs.Value = 0;
@@ -194,7 +194,7 @@ namespace Wavelet_Tracker{
 			if (param==null){
 				return; // machine removed?
 			}
-			App.audio.triggerRealTime(machine, new MachineParameterChange(param, (float)(fVal), "", null));
+			App.audio.triggerRealTime(machine, new MachineParameterChange(param, fVal, "", null));
 		}
 
 		MachineParameter getParamFromControl(Widget c){
