@@ -8,10 +8,10 @@ namespace Wavelet_Tracker
 {
 	public class NewSampleDialog : System.Windows.Forms.Form
 	{
-		public Sample sampleType;
+		public Sample sample;
 		public bool wasCancelled;
 
-		private System.Windows.Forms.Label patternNameLabel;
+		private System.Windows.Forms.Label sampleTypeLabel;
 		private System.Windows.Forms.ComboBox sampleTypeSelect;
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Button OKButton;
@@ -22,7 +22,7 @@ namespace Wavelet_Tracker
 		{
 			InitializeComponent();
 
-			sampleType = null;
+			sample = null;
 
 			wasCancelled = true;
 			
@@ -58,20 +58,20 @@ namespace Wavelet_Tracker
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.patternNameLabel = new System.Windows.Forms.Label();
+			this.sampleTypeLabel = new System.Windows.Forms.Label();
 			this.sampleTypeSelect = new System.Windows.Forms.ComboBox();
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.OKButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// patternNameLabel
+			// sampleTypeLabel
 			// 
-			this.patternNameLabel.Location = new System.Drawing.Point(8, 12);
-			this.patternNameLabel.Name = "patternNameLabel";
-			this.patternNameLabel.Size = new System.Drawing.Size(100, 20);
-			this.patternNameLabel.TabIndex = 0;
-			this.patternNameLabel.Text = "Sample Type:";
-			this.patternNameLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			this.sampleTypeLabel.Location = new System.Drawing.Point(8, 12);
+			this.sampleTypeLabel.Name = "sampleTypeLabel";
+			this.sampleTypeLabel.Size = new System.Drawing.Size(100, 20);
+			this.sampleTypeLabel.TabIndex = 0;
+			this.sampleTypeLabel.Text = "Sample Type:";
+			this.sampleTypeLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
 			// sampleTypeSelect
 			// 
@@ -105,7 +105,7 @@ namespace Wavelet_Tracker
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 																		  this.cancelButton,
 																		  this.sampleTypeSelect,
-																		  this.patternNameLabel,
+																		  this.sampleTypeLabel,
 																		  this.OKButton});
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
@@ -121,8 +121,8 @@ namespace Wavelet_Tracker
 			if(sampleTypeSelect.SelectedItem != null) {
 				wasCancelled = false;
 
-                sampleType = ((SampleTypeOption)sampleTypeSelect.SelectedItem).type.newInstance();
-				sampleType.newSample(null);
+                sample = ((SampleTypeOption)sampleTypeSelect.SelectedItem).type.newInstance();
+				sample.newSample(null);
 
 				
 				

@@ -200,15 +200,15 @@ namespace Wavelet_Tracker {
                     return;
                 }
             }
-            NewSampleDialog newPatternDialog = new NewSampleDialog();
-            newPatternDialog.ShowDialog();
-            if (!newPatternDialog.wasCancelled)
+            NewSampleDialog newSampleDialog = new NewSampleDialog();
+            newSampleDialog.ShowDialog();
+            if (!newSampleDialog.wasCancelled)
             {
-                App.samples.setSample(slot, newPatternDialog.sampleType);
+                App.samples.setSample(slot, newSampleDialog.sample);
                 App.shortcuts.setCompositionChanged(true);
                 this.initialise();
             }
-            newPatternDialog.Dispose();
+            newSampleDialog.Dispose();
         }
 
         private void clear_Clicked(object sender, System.EventArgs e)
