@@ -86,7 +86,7 @@ namespace Wavelet_Tracker {
 		}
 
 		public void refresh() {
-			TreePath pp = getSelectedSample();
+			TreePath selected = getSelectedSample();
 
 			sampleList.Clear();
 			
@@ -99,8 +99,8 @@ namespace Wavelet_Tracker {
 				}
 			}
 
-			if(pp != null) {
-				sampleListWidget.SetCursor(pp, null, false);
+			if(selected != null) {
+				sampleListWidget.SetCursor(selected, null, false);
 			} else {
 				sampleListWidget.SetCursor(Gtk.TreePath.NewFirst(), null, false);
 			}
@@ -159,7 +159,7 @@ namespace Wavelet_Tracker {
                     return;
                 }
             }
-            Gtk.FileChooserDialog fileChooser = new Gtk.FileChooserDialog("Open File...", (Gtk.Window)(GtkWindow)App.window.getWindowHandle(), Gtk.FileChooserAction.Open);
+            Gtk.FileChooserDialog fileChooser = new Gtk.FileChooserDialog("Open File...", (GtkWindow)App.window.getWindowHandle(), Gtk.FileChooserAction.Open);
 
             fileChooser.AddButton(Gtk.Stock.Cancel, Gtk.ResponseType.Cancel);
             fileChooser.AddButton(Gtk.Stock.Open, Gtk.ResponseType.Ok);
