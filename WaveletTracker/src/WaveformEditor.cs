@@ -36,15 +36,15 @@ namespace Wavelet_Tracker{
 			gc.RgbFgColor = new Gdk.Color(255,0,0);
 			win.DrawLine(gc, 3, bounds.Height/2, bounds.Width-6, bounds.Height/2);
 
-			timeMult = (double)(bounds.Width-6) / (double)1024.0;
+			timeMult = (double)(bounds.Width-6) / WaveformSample.waveformSize;
 			valueOffset = (bounds.Height-6) / 2;
 
 			// calculate plot resolution
-			int plotRes = 1024 / bounds.Width;
+			int plotRes = WaveformSample.waveformSize / bounds.Width;
 			plotRes /= 4;
 			if (plotRes<1) plotRes = 1;
 
-			for (int i=0;i<1024;i+=plotRes){
+			for (int i=0;i<WaveformSample.waveformSize;i+=plotRes){
 				int prevX;
 				int prevY;
 				if (i>0){
@@ -73,13 +73,13 @@ namespace Wavelet_Tracker{
 
 		// Do a 3 point convolution
 		public void smooth(){
-			float[] newData = new float[1024];
-			for (int x=0;x<1024;x++){
+			float[] newData = new float[WaveformSample.waveformSize];
+			for (int x=0;x<WaveformSample.waveformSize;x++){
 				float left=0;
 				if (x>0) left = sample.sampleData[x-1];
 				float centre=sample.sampleData[x];
 				float right=0;
-				if (x<1024-1) right=sample.sampleData[x+1];
+				if (x<WaveformSample.waveformSize-1) right=sample.sampleData[x+1];
 				newData[x] = (left*0.25f)+(centre*0.5f)+(right*0.25f);
 			}
 			sample.sampleData = newData;
@@ -90,7 +90,7 @@ namespace Wavelet_Tracker{
 		public void noise(){
 			float max=0;
 			float min=0;
-			for (int x=0;x<1024;x++){
+			for (int x=0;x<WaveformSample.waveformSize;x++){
 				float val = sample.sampleData[x];
 				if (val>max) max = val;
 				if (val<min) min = val;
@@ -99,7 +99,7 @@ namespace Wavelet_Tracker{
 			delta *= 0.1f; // 10% of the range
 
 			Random r = new Random();
-			for (int x=0;x<1024;x++){
+			for (int x=0;x<WaveformSample.waveformSize;x++){
 				float val = sample.sampleData[x];
 				val += (float)((r.NextDouble()-0.5)*delta);
 				if (val>1) val = 1;
@@ -137,7 +137,7 @@ namespace Wavelet_Tracker{
 					int pixMax = Math.Max((int)((pressX-2)/timeMult), (int)((mouseX-2)/timeMult));
 					double val = (double)(valueOffset-(mouseY-3)) / (double)(valueOffset);
 					for (int i=pixMin;i<pixMax;i++){
-						if (i>=0 && i<1024){
+						if (i>=0 && i<WaveformSample.waveformSize){
 							sample.sampleData[i] = (float)val;
 						}
 					}
