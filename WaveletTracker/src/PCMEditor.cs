@@ -27,8 +27,7 @@ namespace Wavelet_Tracker {
 		}
 
 		protected override bool OnExposeEvent(Gdk.EventExpose evnt) {
-			Gtk.Widget drawArea = this;
-			Gdk.Window win = drawArea.GdkWindow;
+			Gdk.Window win = GdkWindow;
 			Gdk.Rectangle area = Allocation;
 
 			Gdk.GC gc = new Gdk.GC(win);
@@ -126,8 +125,6 @@ namespace Wavelet_Tracker {
 			mouseDown = true;
 			int xPos = (int)e.X;
 
-			Widget drawArea = this;
-			Gdk.Window win = drawArea.GdkWindow;
 			Gdk.Rectangle area = Allocation;
 
 			if(xPos>=3 && xPos<=area.Width-3) {
@@ -144,8 +141,6 @@ namespace Wavelet_Tracker {
 			if(mouseDown) {
 				int xPos = (int)e.X;
 
-				Widget drawArea = this;
-				Gdk.Window win = drawArea.GdkWindow;
 				Gdk.Rectangle area = Allocation;
 
 				if(xPos<0)

@@ -128,7 +128,6 @@ namespace Wavelet_Tracker{
 			if (this.mouseDown){
 				int mouseX = (int)e.X;
 				int mouseY = (int)e.Y;
-				Gdk.Window win = GdkWindow;
 				Gdk.Rectangle bounds = Allocation;
 
 				if (mouseX>=3 && mouseX<=bounds.Width-3 && mouseY>=3 && mouseY<=bounds.Height-3){
