@@ -70,7 +70,7 @@ namespace Wavelet_Tracker {
 						brush.WrapMode = WrapMode.TileFlipXY;
 						brush.ResetTransform();
 						brush.TranslateTransform(i*ledWidth,0.0f);
-						brush.RotateTransform((float)(45.0f));
+						brush.RotateTransform(45.0f);
 						brush.ScaleTransform(ledWidth*1.2f,yHeadroom*1.2f);
 						g.FillRectangle(brush,i*ledWidth,0,ledWidth,yHeadroom);
 						g.DrawRectangle(pen,i*ledWidth,0,ledWidth,yHeadroom);
