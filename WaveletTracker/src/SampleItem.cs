@@ -6,8 +6,8 @@ namespace Wavelet_Tracker {
 		public int sampleNum;
 		public Sample sample;
 
-		public SampleItem(Sample s, int x){
-			sampleNum = x;
+		public SampleItem(Sample s, int num){
+			sampleNum = num;
 			sample = s;
 		}
 
