@@ -60,11 +60,11 @@ namespace Wavelet_Tracker
                         TickCommand tickCommand = (TickCommand)evt;
                         lastTickLength = tickCommand.tickLength;
                         //Add additional playing patterns from cues
-                        ArrayList playingPattnes = getPatterns(tickCommand.tickIndex, tickCommand.tickLength, tickCommand.startTime,tickCommand.intervalOffset);
-                        while (playingPattnes.Count > 0)
+                        ArrayList cuedPatterns = getPatterns(tickCommand.tickIndex, tickCommand.tickLength, tickCommand.startTime,tickCommand.intervalOffset);
+                        while (cuedPatterns.Count > 0)
                         {
-                            PlayingPattern pattern = (PlayingPattern)playingPattnes[0];
-                            playingPattnes.RemoveAt(0);
+                            PlayingPattern pattern = (PlayingPattern)cuedPatterns[0];
+                            cuedPatterns.RemoveAt(0);
                             playingPatterns.Add(pattern);
                         }
                     }
