@@ -93,8 +93,7 @@ namespace Wavelet_Tracker
         private static bool testForLoopback(MachineParameterisedBase wire) {
             MachinePlaybackBase target = wire.toMachine;
             Logger.write("Testing for loopback starting at "+target.ToString(), "woAdd");
-            bool t = testForLoopbackRecursive(wire, target, new ArrayList());
-            return t;
+            return testForLoopbackRecursive(wire, target, new ArrayList());
         }
 
         // recursive loopback checker
@@ -138,8 +137,8 @@ namespace Wavelet_Tracker
 				}
 			}
 
-			int minTwOrderPos = -1;
-			MachineParameterisedBase minTWOrderMachine = (MachineParameterisedBase)minMachines[0];
+			int latestWirePos = -1;
+			MachineParameterisedBase bestCandidate = (MachineParameterisedBase)minMachines[0];
 
 			// of possible forward-connection-less candidates, find one whose wire sits latest in tWorkOrder
 			// (if there are none, just pick the first one)
@@ -148,11 +147,11 @@ namespace Wavelet_Tracker
 				for (int j=tWorkOrder.Count-1; j>=0; j--) {
 					MachineWrapper thisWrapper = (MachineWrapper)tWorkOrder[j];
 					if (thisWrapper.machine.isWire) {
-						MachineParameterisedBase chaziwawa = thisWrapper.machine;
-						if (chaziwawa.fromMachine == candidate) {
-							if (j > minTwOrderPos) {
-								minTwOrderPos = j;
-								minTWOrderMachine = candidate;
+						MachineParameterisedBase wire = thisWrapper.machine;
+						if (wire.fromMachine == candidate) {
+							if (j > latestWirePos) {
+								latestWirePos = j;
+								bestCandidate = candidate;
 							}
 						}
 					}
@@ -162,7 +161,7 @@ namespace Wavelet_Tracker
 
             numOutgoingOnBestCandidate = minOutgoing;
 
-			return minTWOrderMachine;
+			return bestCandidate;
 		}
 
 		/// <summary>
