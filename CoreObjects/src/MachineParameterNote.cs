@@ -19,8 +19,8 @@ namespace Wavelet_Tracker {
 		}
 
 		public override MachineParameterChange interpretCommand(CompositionNode command, string trackName, PlayingPattern playingPatt) {
-			NoteEvent command2 = new NoteEvent(0L, (string) "Semitone Scale", (int) command.getAttribute("Value"), (int) command.getAttribute("Note Finetune"));
-			return new MachineParameterChange(this, command2, trackName, playingPatt);
+			NoteEvent note = new NoteEvent(0L, "Semitone Scale", (int) command.getAttribute("Value"), (int) command.getAttribute("Note Finetune"));
+			return new MachineParameterChange(this, note, trackName, playingPatt);
 		}
 
 		public override void fromCompositionNode(CompositionNode node) {}
