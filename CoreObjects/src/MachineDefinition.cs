@@ -36,11 +36,11 @@ namespace Wavelet_Tracker
 		}
 
 		public virtual MachineBase getMachine() {
-			Assembly asbly = machineAssembly.CompiledAssembly;
+			Assembly assembly = machineAssembly.CompiledAssembly;
 			// create instances of synth objects
-			MachineBase mb = (MachineBase)asbly.CreateInstance(typeName, true, BindingFlags.Default, null, new object[]{"TEST!"}, null, null);
-			mb.machineDef = this;
-			return mb;
+			MachineBase machine = (MachineBase)assembly.CreateInstance(typeName, true, BindingFlags.Default, null, new object[]{"TEST!"}, null, null);
+			machine.machineDef = this;
+			return machine;
 		}
 
 		public override string toShortString()
