@@ -67,10 +67,10 @@ namespace Wavelet_Tracker
             //Create machine path if it doesn't exist
             Directory.CreateDirectory(machinePath);
 
-            ArrayList machinesearch = searchForMachines(machinePath, "machine"); // all machine definitions
-            for (int j = 0; j < machinesearch.Count; j++) 
+            ArrayList machineFiles = searchForMachines(machinePath, "machine"); // all machine definitions
+            for (int j = 0; j < machineFiles.Count; j++) 
             {
-                MachineDefinition def = getDef((String)machinesearch[j]);
+                MachineDefinition def = getDef((String)machineFiles[j]);
                 if (def.isValid)
                 {
                     Logger.write("Adding machine " + def.ToString(false) + " to catalogue.", "Machines");
@@ -78,7 +78,7 @@ namespace Wavelet_Tracker
                 }
                 else
                 {
-                    Logger.write("Error loading machine '" + (string) machinesearch[j]+ "'\n\n"+def.errorString, "Machines");
+                    Logger.write("Error loading machine '" + (string) machineFiles[j]+ "'\n\n"+def.errorString, "Machines");
                     failures.Add(def);
                 }
             }
@@ -231,9 +231,9 @@ namespace Wavelet_Tracker
             try
             {
                 //And run a seek, then produce, to ensure everything is OK.
-                MachineParameterisedBase PMB = (test as MachineParameterisedBase);
-                PMB.seek(0);
-                PMB.produce(1000000000L);
+                MachineParameterisedBase parameterised = (test as MachineParameterisedBase);
+                parameterised.seek(0);
+                parameterised.produce(1000000000L);
                 if (!def.isValid)
                 {
                     Logger.pop(3);
@@ -279,35 +279,35 @@ namespace Wavelet_Tracker
             for (int i = 0; i < machines.Count; i++)
             {
                 MachineDefinition machine = (MachineDefinition)machines[i];
-                bool typematch2 = machine.machineType.Equals(type);
-                bool authormatch2 = machine.machineAuthor.Equals(author);
-                bool versionmatch2 = machine.machineVersion.Equals(version);
-                bool CRCmatch2 = (machine.machineCRC.Equals(CRC) || CRC.Equals("#ANY#"));
+                bool sameType = machine.machineType.Equals(type);
+                bool sameAuthor = machine.machineAuthor.Equals(author);
+                bool sameVersion = machine.machineVersion.Equals(version);
+                bool sameCRC = (machine.machineCRC.Equals(CRC) || CRC.Equals("#ANY#"));
                 
                 if (closestMatch.machineType == null) closestMatch = machine.getMachine();
 
-                if (typematch2)
+                if (sameType)
                 {
                     if (!authormatch)
                     {
                         closestMatch = machine.getMachine();
                         typematch = true;
                     }
-                    if (authormatch2)
+                    if (sameAuthor)
                     {
                         if (!versionmatch)
                         {
                             closestMatch = machine.getMachine();
                             authormatch = true;
                         }
-                        if (versionmatch2)
+                        if (sameVersion)
                         {
                             if (!CRCmatch)
                             {
                                 closestMatch = machine.getMachine();
                                 versionmatch = true;
                             }
-                            if (CRCmatch2)
+                            if (sameCRC)
                             {
                                 closestMatch = machine.getMachine();
                                 CRCmatch = true;
@@ -375,9 +375,9 @@ namespace Wavelet_Tracker
             try
             {
                 String systemDir = App.getSystemDirectory();
-                StreamReader mxplusfile = File.OpenText(systemDir + System.IO.Path.DirectorySeparatorChar + filebase + ".machine");
-                ret = mxplusfile.ReadToEnd();
-                mxplusfile.Close();
+                StreamReader reader = File.OpenText(systemDir + System.IO.Path.DirectorySeparatorChar + filebase + ".machine");
+                ret = reader.ReadToEnd();
+                reader.Close();
             }
             catch (Exception e)
             {
