@@ -14,7 +14,7 @@ namespace Wavelet_Tracker
 		private long buzzPlayTime;
 		private RendererHelper helper = new RendererHelper();
 		private WorkBuffer buffer = new WorkBuffer(256);
-		private float[] tBuff = new float[256];
+		private float[] samples = new float[256];
 		private CMachineParameter[] machGlobalParams;
 		private CMachineParameter[] machTrackParams;
 
@@ -36,55 +36,47 @@ namespace Wavelet_Tracker
 
 		public override void endSetupParametersImpl()
 		{
-			if((this.iFace == null)) return;
-			int totalPara;
-			totalPara = 0;
-			totalPara = (totalPara + this.iFace.MachineInfo.numGlobalParameters);
-			totalPara = (totalPara + this.iFace.MachineInfo.numTrackParameters);
-			parameters = new MachineParameter[totalPara];
+			if(this.iFace == null) return;
+			parameters = new MachineParameter[this.iFace.MachineInfo.numGlobalParameters + this.iFace.MachineInfo.numTrackParameters];
 			machGlobalParams = CMachineInfoUtil.GlobalParameters(this.iFace.MachineInfo);
-			int paras = 0;
+			int paramIndex = 0;
 
-			for (int i = 0; (i < this.iFace.MachineInfo.numGlobalParameters); i = (i + 1))
+			for (int i = 0; i < this.iFace.MachineInfo.numGlobalParameters; i++)
 			{
 				CMachineParameter mp = machGlobalParams[i];
-				if ((mp.Type == CMPType.Switch || mp.Type == CMPType.Byte))
+				if (mp.Type == CMPType.Switch || mp.Type == CMPType.Byte)
 				{
-					MachineParameterDiscrete paraPlug;
-					paraPlug = new MachineParameterDiscrete(mp.Name, 0,(int)mp.DefValue,(int)mp.MaxValue);                                                
-					paraPlug.buzzParam = i;
-					parameters[paras] = paraPlug;
+					MachineParameterDiscrete param = new MachineParameterDiscrete(mp.Name, 0,(int)mp.DefValue,(int)mp.MaxValue);                                                
+					param.buzzParam = i;
+					parameters[paramIndex] = param;
 				}
-				else if ((mp.Type == CMPType.Word))
+				else if (mp.Type == CMPType.Word)
 				{
-					MachineParameterContinuous paraPlug;
-					paraPlug = new MachineParameterContinuous(mp.Name,0,mp.DefValue/mp.MaxValue);     
-					paraPlug.buzzParam = i;
-					paraPlug.buzzMax = mp.MaxValue;
-					parameters[paras] = paraPlug;
+					MachineParameterContinuous param = new MachineParameterContinuous(mp.Name,0,mp.DefValue/mp.MaxValue);     
+					param.buzzParam = i;
+					param.buzzMax = mp.MaxValue;
+					parameters[paramIndex] = param;
 				}
-				paras = paras + 1;
+				paramIndex = paramIndex + 1;
 			}
 			machTrackParams = CMachineInfoUtil.TrackParameters(this.iFace.MachineInfo);
-			for (int i = 0; (i < this.iFace.MachineInfo.numTrackParameters); i = (i + 1))
+			for (int i = 0; i < this.iFace.MachineInfo.numTrackParameters; i++)
 			{
 				CMachineParameter mp = machTrackParams[i];
-				if ((mp.Type == CMPType.Switch || mp.Type == CMPType.Byte))
+				if (mp.Type == CMPType.Switch || mp.Type == CMPType.Byte)
 				{
-					MachineParameterDiscrete paraPlug;
-					paraPlug = new MachineParameterDiscrete(mp.Name,1,(int)mp.DefValue,(int)mp.MaxValue);
-					paraPlug.buzzParam = i;
-					parameters[paras] = paraPlug;
+					MachineParameterDiscrete param = new MachineParameterDiscrete(mp.Name,1,(int)mp.DefValue,(int)mp.MaxValue);
+					param.buzzParam = i;
+					parameters[paramIndex] = param;
 				}
 				else if(mp.Type == CMPType.Word)
 				{
-					MachineParameterContinuous paraPlug;
-					paraPlug = new MachineParameterContinuous(mp.Name,1,mp.DefValue / mp.MaxValue);
-					paraPlug.buzzParam = i;
-					paraPlug.buzzMax = mp.MaxValue;
-					parameters[paras] = paraPlug;
+					MachineParameterContinuous param = new MachineParameterContinuous(mp.Name,1,mp.DefValue / mp.MaxValue);
+					param.buzzParam = i;
+					param.buzzMax = mp.MaxValue;
+					parameters[paramIndex] = param;
 				}
-				paras = paras + 1;
+				paramIndex = paramIndex + 1;
 			}		
 		}
 
@@ -92,15 +84,14 @@ namespace Wavelet_Tracker
 		{
 			while(this.playTime + interval - this.buzzPlayTime > ticksPerBuffer)
 			{
-				long tickStart = 0L;
-				buffer.timeStamp = this.buzzPlayTime - tickStart;
+				buffer.timeStamp = this.buzzPlayTime;
 				helper.doRendering(buffer, this.inputs[0].buffer, ticksPerBuffer);
 				for(int i=0; i<256; i++)
 				{
-					tBuff[i] = buffer.buffer[0,i];
+					samples[i] = buffer.buffer[0,i];
 				}
-				this.iFace.Work(tBuff, WorkModes.WM_READWRITE);
-				this.outputs[0].buffer.addEvent(new PCMEvent(this.buzzPlayTime - tickStart, this.buzzPlayTime - tickStart + ticksPerBuffer, tBuff));
+				this.iFace.Work(samples, WorkModes.WM_READWRITE);
+				this.outputs[0].buffer.addEvent(new PCMEvent(this.buzzPlayTime, this.buzzPlayTime + ticksPerBuffer, samples));
 				this.buzzPlayTime = this.buzzPlayTime + ticksPerBuffer;
 			}
 		}
