@@ -1221,26 +1221,26 @@ namespace Wavelet_Tracker {
 							}
 						}
 					} else if(digitPos == 2 && currVal != null && currVal.note > 0) {
-						int p1;
-						if(Key2IntDez(key, out p1)) {
+						int octaveTens;
+						if(Key2IntDez(key, out octaveTens)) {
 							val = currVal.note;
 							int oct = val / scaleDef.notesPerOctave;
 							int n = val % scaleDef.notesPerOctave;
 							
-							int oldP1 = oct % 10;							
-							oct = p1 * 10 + oldP1;
+							int octaveUnits = oct % 10;							
+							oct = octaveTens * 10 + octaveUnits;
 							val = oct * scaleDef.notesPerOctave + n;
 							return val < scaleDef.getMaxNote();
 						}
 					} else if(digitPos == 3 && currVal != null && currVal.note > 0) { 
-						int p2;
-						if(Key2IntDez(key, out p2)) {
+						int octaveUnits;
+						if(Key2IntDez(key, out octaveUnits)) {
 							val = currVal.note;
 							int oct = val / scaleDef.notesPerOctave;
 							int n = val % scaleDef.notesPerOctave;
 							
-							int oldP2 = oct / 10; 
-							oct = oldP2 * 10 + p2;
+							int octaveTens = oct / 10; 
+							oct = octaveTens * 10 + octaveUnits;
 							val = oct * scaleDef.notesPerOctave + n;
 							return val < scaleDef.getMaxNote();
 						}
@@ -1253,26 +1253,26 @@ namespace Wavelet_Tracker {
 							return true;
 						}
 					} else if(digitPos == 5 && currVal != null && currVal.note > 0) {
-						int pit;
-						if(this.Key2IntDez(key, out pit)) {
+						int tens;
+						if(this.Key2IntDez(key, out tens)) {
 							int fineTune = currVal.fineTune;
 							if (fineTune < 0)
-								pit = -pit;
-							int skip = fineTune % 10;
-							fineTune = pit*10+skip;
+								tens = -tens;
+							int units = fineTune % 10;
+							fineTune = tens*10+units;
 							currVal.fineTune = fineTune;
 							noteVal = currVal;
 							val = 1;
 							return true;
 						}
 					} else if(digitPos == 6 && currVal != null && currVal.note > 0) {
-						int pit;
-						if(this.Key2IntDez(key, out pit)) {
+						int units;
+						if(this.Key2IntDez(key, out units)) {
 							int fineTune = currVal.fineTune;
 							if (fineTune < 0)
-								pit = -pit;
-							int skip = fineTune/10;
-							fineTune = pit + (skip*10);
+								units = -units;
+							int tens = fineTune/10;
+							fineTune = units + (tens*10);
 							currVal.fineTune = fineTune;
 							noteVal = currVal;
 							val = 1;
