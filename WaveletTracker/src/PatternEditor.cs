@@ -748,8 +748,8 @@ namespace Wavelet_Tracker {
 				int newValue;
 				if(this.Key2IntDez(keyCode, out newValue)) {
 				
-					object oldValue = curColumn.SetDigitDez(cursorPosY, digitPos, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, (newValue!=VALUE_INSERT)));
+					object editedValue = curColumn.SetDigitDez(cursorPosY, digitPos, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, (newValue!=VALUE_INSERT)));
 				
 					if (newValue!=VALUE_INSERT && newValue!=VALUE_BACKSPACE) {
 						MoveCursorDown(1);
@@ -762,8 +762,8 @@ namespace Wavelet_Tracker {
 				String newValue;
 				if(Key2Pat(keyCode, curColumn.trackInfo.trackTarget.parameterName, out newValue)) {
 				
-					object oldValue = curColumn.setPattern(cursorPosY, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue.Equals(VALUE_INSERT_P))));
+					object editedValue = curColumn.setPattern(cursorPosY, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue.Equals(VALUE_INSERT_P))));
 				
 					if (!newValue.Equals(VALUE_INSERT_P) && !newValue.Equals(VALUE_BACKSPACE_P)) {
 						MoveCursorDown(1);
@@ -778,13 +778,13 @@ namespace Wavelet_Tracker {
 				NoteEvent noteValue = (NoteEvent) curColumn.ColumnData[cursorPosY];
 				if(Key2Note(keyCode, "Semitone Scale", noteValue, out newValue, out newNoteValue)) {
 				
-					object oldValue = curColumn.SetNote(cursorPosY, newValue, newNoteValue);
+					object editedValue = curColumn.SetNote(cursorPosY, newValue, newNoteValue);
 					if (newValue >= -1) {
-						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, true));
+						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, true));
 						MoveCursorDown(1);
 						return;
 					} else {
-						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue==VALUE_INSERT)));
+						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue==VALUE_INSERT)));
 						if (newValue==VALUE_OFF)
 							MoveCursorDown(1);
 						refreshColumn(curColumn);
@@ -796,8 +796,8 @@ namespace Wavelet_Tracker {
 				if(this.Key2IntDez(keyCode, out newValue)) {
 					if (newValue > 1)
 						newValue = 1;
-					object oldValue = curColumn.SetDigitDez(cursorPosY, curColumn.NumDigits-1, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue==VALUE_INSERT)));
+					object editedValue = curColumn.SetDigitDez(cursorPosY, curColumn.NumDigits-1, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue==VALUE_INSERT)));
 				
 					if (newValue!=VALUE_INSERT && newValue!=VALUE_BACKSPACE) {
 						MoveCursorDown(1);
