@@ -827,78 +827,71 @@ namespace Wavelet_Tracker {
 			if (curColumn.columnFormat == ColumnFormat.PAT) {
 				System.Collections.ArrayList cueList =
 					App.shortcuts.getArrangementTrackCues(target.parameterName, trackName);
-				int col2 = columns.IndexOf(curColumn);
 				for (int i=0; i<cueList.Count; i++) {
 					CompositionNode cue = (CompositionNode) cueList[i];
 					int curIndex = (int) cue.getAttribute("Index");
 					string value = (string) cue.getAttribute("Pattern Name");
-					SetData(col2, curIndex, value);
+					SetData(col, curIndex, value);
 				}
 			} else if (curColumn.columnFormat == ColumnFormat.HEX) {
 				if (curColumn.trackInfo.trackRoot == App.shortcuts.getArrangementRoot()) {
 					if (trackName.Equals("Tempo TPDB")) {
-						CompositionNode machineTrack = App.shortcuts.getTempoTPDBTrackRoot();
-						ArrayList children = machineTrack.getChildren();
-						int col2 = columns.IndexOf(curColumn);
+						CompositionNode tempoTrack = App.shortcuts.getTempoTPDBTrackRoot();
+						ArrayList children = tempoTrack.getChildren();
 						for (int i = 0; i < children.Count; i++) {
 							CompositionNode command = (CompositionNode) children[i];
-							int curIndex = (int)(int) command.getAttribute("Index");
-							int value = (int)(int) command.getAttribute("Tempo TPDB");
-							SetData(col2, curIndex, value);
+							int curIndex = (int) command.getAttribute("Index");
+							int value = (int) command.getAttribute("Tempo TPDB");
+							SetData(col, curIndex, value);
 						}
 					} else if (trackName.Equals("Tempo BPDM")) {
-						CompositionNode machineTrack = App.shortcuts.getTempoBPDMTrackRoot();
-						ArrayList children = machineTrack.getChildren();
-						int col2 = columns.IndexOf(curColumn);
+						CompositionNode tempoTrack = App.shortcuts.getTempoBPDMTrackRoot();
+						ArrayList children = tempoTrack.getChildren();
 						for (int i = 0; i < children.Count; i++) {
 							CompositionNode command = (CompositionNode) children[i];
-							int curIndex = (int)(int) command.getAttribute("Index");
-							int value = (int)(int) command.getAttribute("Tempo BPDM");
-							SetData(col2, curIndex, value);
+							int curIndex = (int) command.getAttribute("Index");
+							int value = (int) command.getAttribute("Tempo BPDM");
+							SetData(col, curIndex, value);
 						}
 					}
 				} else {
 					if (target.parameterType == ParameterType.ParameterValue) {
 						List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-						int col2 = columns.IndexOf(curColumn);
 						foreach (CompositionNode command in children) {
 							if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 								int curIndex = (int) command.getAttribute("Index");
 								int value = (int) command.getAttribute("Value");
-								SetData(col2, curIndex, value);
+								SetData(col, curIndex, value);
 							}
 						}
 					} else if (target.parameterType == ParameterType.ParameterContinuous) {
 						List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-						int col2 = columns.IndexOf(curColumn);
 						foreach (CompositionNode command in children) {
 							if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 								int curIndex = (int) command.getAttribute("Index");
 								float value = (float) command.getAttribute("Value");
 								int value2 = (int) (value*9999.9);
-								SetData(col2, curIndex, value2);
+								SetData(col, curIndex, value2);
 							}
 						}
 					}
 				}
 			} else if (target.parameterType == ParameterType.ParameterToggle) {
 				List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-				int col2 = columns.IndexOf(curColumn);
 				foreach (CompositionNode command in children) {
 					if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 						int curIndex = (int) command.getAttribute("Index");
 						bool value = (bool) command.getAttribute("Value");
 						if (curIndex < rowCount) {
 							if(value)
-								SetData(col2, curIndex, 1);
+								SetData(col, curIndex, 1);
 							else
-								SetData(col2, curIndex, 0);
+								SetData(col, curIndex, 0);
 						}
 					}
 				}
 			} else if (target.parameterType == ParameterType.ParameterNote) {
 				List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-				int col2 = columns.IndexOf(curColumn);
 				foreach (CompositionNode command in children) {
 					if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 						int index = (int) command.getAttribute("Index");
@@ -908,7 +901,7 @@ namespace Wavelet_Tracker {
 							 finetune = (int) command.getAttribute("Note Finetune");
 						}
 						NoteEvent ne = new NoteEvent(0, "Semitone Scale", note, finetune);
-						SetData(col2, index, ne);
+						SetData(col, index, ne);
 					}
 				}
 			}
