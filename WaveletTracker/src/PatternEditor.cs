@@ -1717,9 +1717,6 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Gtk.Object which raised this event</param>
 		/// <param name="args">Event Arguments (Gtk.ExposeEventArgs)</param>
 		private void canvas_ExposeEvent(object o, ExposeEventArgs args) {
-			int newCount = 0;
-			int copiedCount = 0;
-			
 			Gdk.Window drawWindow = canvas.GdkWindow;
 			Gdk.Rectangle extents = canvas.Allocation;
 			
@@ -1772,18 +1769,17 @@ namespace Wavelet_Tracker {
 						if (cImg != null && cImg.lastUsed < currTicks-cutOff) {
 							this.invalidateCache(a, b, a, b);
 							numCached--;
-							newCount++;
 						}
 					}
 				}
-				cutOff = (long)(((double) cutOff)*0.9);
+				cutOff = (long)(cutOff*0.9);
 			}
 			
-			RectangleF srcRec = new RectangleF(0, headerY+gapY,
+			RectangleF dstRec = new RectangleF(0, headerY+gapY,
 					width, numRows*fontHeight);
-			RectangleF dstRec = new RectangleF(0, firstRow*fontHeight,
+			RectangleF srcRec = new RectangleF(0, firstRow*fontHeight,
 					width, numRows*fontHeight);
-			g.DrawImage(rowIndexImage, srcRec, dstRec, GraphicsUnit.Pixel);
+			g.DrawImage(rowIndexImage, dstRec, srcRec, GraphicsUnit.Pixel);
 			
 			int curX = width+fontWidth;
 			for (int i=firstCol; i<=lastCol && i<columns.Count; i++) {
@@ -1798,7 +1794,6 @@ namespace Wavelet_Tracker {
 						rowDataImages[i,j] =
 							this.drawRowData(j, (PatternEditorColumn) columns[i]);
 						current = rowDataImages[i,j];
-						copiedCount++;
 					}
 					g.DrawImageUnscaled(current.image, curX, headerY+(j-firstRow)*fontHeight+gapY);
 					current.lastUsed = currTicks;
