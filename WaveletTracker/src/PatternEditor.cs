@@ -162,7 +162,7 @@ namespace Wavelet_Tracker {
 		/// <summary>
 		/// Colour for pens.
 		/// </summary>
-		private Color linePen = Color.FromArgb(255,0,255);
+		private Color lineColor = Color.FromArgb(255,0,255);
 		/// <summary>
 		/// Colour for text.
 		/// </summary>
@@ -325,14 +325,14 @@ namespace Wavelet_Tracker {
 			// pack table drawing area
 			hBox.PackStart(canvas, true, true, 0);
 			
-			Adjustment vAjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.1);
-			vScrollBar = new VScrollbar(vAjust);
+			Adjustment vAdjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.1);
+			vScrollBar = new VScrollbar(vAdjust);
 			vScrollBar.ValueChanged += new EventHandler(scrollBar_ValueChanged);
 			hBox.PackStart(vScrollBar, false, true, 0);
 			PackStart(hBox, true, true, 0);
 			
-			Adjustment hAjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.10);
-			hScrollBar = new HScrollbar(hAjust);
+			Adjustment hAdjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.10);
+			hScrollBar = new HScrollbar(hAdjust);
 			hScrollBar.ValueChanged += new EventHandler(scrollBar_ValueChanged);
 			PackStart(hScrollBar, false, true, 0);
 			
@@ -374,9 +374,9 @@ namespace Wavelet_Tracker {
 		/// </summary>
 		/// <param name="format">Column data format.</param>
 		/// <param name="digits">Number of digits to display.</param>
-		/// <param name="editRoot">EditingTrack to be displayed.</param>
+		/// <param name="track">EditingTrack to be displayed.</param>
 		/// <returns>PatternEditorColumn added.</returns>
-		public PatternEditorColumn AddColumn(ColumnFormat format, int digits, EditingTrack editRoot) {		
+		public PatternEditorColumn AddColumn(ColumnFormat format, int digits, EditingTrack track) {		
 			clearRowDataImages();
 			
 			// dispose of the images properly
@@ -385,7 +385,7 @@ namespace Wavelet_Tracker {
 					image.Dispose();
 			}
 		
-			PatternEditorColumn col = new PatternEditorColumn(editRoot, format, digits, rowCount);
+			PatternEditorColumn col = new PatternEditorColumn(track, format, digits, rowCount);
 			columns.Add(col);
 			
 			headerImages = new Image[columns.Count];
@@ -506,7 +506,7 @@ namespace Wavelet_Tracker {
 						else if (column.columnFormat == ColumnFormat.NOTEMACHINE)
 							column.ColumnData.Add(new NoteEvent(0, "Semitone Scale", VALUE_EMPTY, 0));
 						else if (column.columnFormat == ColumnFormat.PAT)
-							column.ColumnData.Add("");
+							column.ColumnData.Add(VALUE_EMPTY_P);
 						else if (column.columnFormat == ColumnFormat.INT)
 							column.ColumnData.Add(VALUE_EMPTY);
 						else
@@ -1086,7 +1086,7 @@ namespace Wavelet_Tracker {
 		/// <param name="sVal">Value returned.</param>
 		/// <returns>Bool indicating if key pressed was a pattern key or not.</returns>
 		private bool Key2Pat(Gdk.Key key, string machineName, out String sVal) {
-			int row = 0;
+			int patternIndex = 0;
 			switch(key) {
 				case Key.space:
 					sVal = VALUE_EMPTY_P;
@@ -1101,58 +1101,58 @@ namespace Wavelet_Tracker {
 					sVal = VALUE_INSERT_P;
 					return true;
 				case Key.Key_1:
-					row = 0;
+					patternIndex = 0;
 					break;
 				case Key.Key_2:
-					row = 1;
+					patternIndex = 1;
 					break;
 				case Key.Key_3:
-					row = 2;
+					patternIndex = 2;
 					break;
 				case Key.Key_4:
-					row = 3;
+					patternIndex = 3;
 					break;
 				case Key.Key_5:
-					row = 4;
+					patternIndex = 4;
 					break;
 				case Key.Key_6:
-					row = 5;
+					patternIndex = 5;
 					break;
 				case Key.Key_7:
-					row = 6;
+					patternIndex = 6;
 					break;
 				case Key.Key_8:
-					row = 7;
+					patternIndex = 7;
 					break;
 				case Key.Key_9:
-					row = 8;
+					patternIndex = 8;
 					break;
 				case Key.Key_0:
-					row = 9;
+					patternIndex = 9;
 					break;
 				case Key.Q:
 				case Key.q:
-					row = 10;
+					patternIndex = 10;
 					break;
 				case Key.W:
 				case Key.w:
-					row = 11;
+					patternIndex = 11;
 					break;
 				case Key.E:
 				case Key.e:
-					row = 12;
+					patternIndex = 12;
 					break;
 				case Key.R:
 				case Key.r:
-					row = 13;
+					patternIndex = 13;
 					break;
 				case Key.T:
 				case Key.t:
-					row = 14;
+					patternIndex = 14;
 					break;
 				case Key.Y:
 				case Key.y:
-					row = 15;
+					patternIndex = 15;
 					break;
 				default:					
 					sVal = "[ERROR]";	
@@ -1160,11 +1160,11 @@ namespace Wavelet_Tracker {
 			}
 			if (machineName != null && App.shortcuts != null) {
 				ArrayList list = App.shortcuts.getPatterns(machineName);
-				if (row >= list.Count) {
+				if (patternIndex >= list.Count) {
 					sVal = "[ERROR]";	
 					return false;
 				}
-				sVal = (string) ((CompositionNode) list[row]).getAttribute("Pattern Name");
+				sVal = (string) ((CompositionNode) list[patternIndex]).getAttribute("Pattern Name");
 				return true;
 				
 			}
@@ -1321,8 +1321,8 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Sender.</param>
 		/// <param name="e">Event arguments.</param>
 		private void setStartMarkerClicked (object o, EventArgs e) {
-			int x = ContextMenu.mouseY;
-			this.setStartMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
+			int y = ContextMenu.mouseY;
+			this.setStartMarker(Math.Min(this.getRowFromMouseCursor(y), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1331,8 +1331,8 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Sender.</param>
 		/// <param name="e">Event arguments.</param>
 		private void setEndMarkerClicked (object o, EventArgs e) {
-			int x = ContextMenu.mouseY;
-			this.setEndMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
+			int y = ContextMenu.mouseY;
+			this.setEndMarker(Math.Min(this.getRowFromMouseCursor(y), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1666,7 +1666,7 @@ namespace Wavelet_Tracker {
 		private int getRowFromMouseCursor(int mouseY) {
 			if (mouseY/fontHeight < HEADER_ROWS)
 				return -1;
-			return (int)(vScrollBar.Value*rowCount)+mouseY/fontHeight-3;
+			return (int)(vScrollBar.Value*rowCount)+mouseY/fontHeight-HEADER_ROWS;
 		}
 		
 		/// <summary>
