@@ -501,13 +501,13 @@ namespace Wavelet_Tracker {
 				if(rowCount > column.ColumnData.Count) {
 					int missingRows = rowCount - column.ColumnData.Count;
 					for (int j = 0; j < missingRows; j++) {
-						if (column.columnFormat == ColumnFormat.HEX)
+						if (column.columnFormat == ColumnFormat.Decimal)
 							column.ColumnData.Add(VALUE_EMPTY);
-						else if (column.columnFormat == ColumnFormat.NOTEMACHINE)
+						else if (column.columnFormat == ColumnFormat.Note)
 							column.ColumnData.Add(new NoteEvent(0, "Semitone Scale", VALUE_EMPTY, 0));
-						else if (column.columnFormat == ColumnFormat.PAT)
+						else if (column.columnFormat == ColumnFormat.Pattern)
 							column.ColumnData.Add(VALUE_EMPTY_P);
-						else if (column.columnFormat == ColumnFormat.INT)
+						else if (column.columnFormat == ColumnFormat.Switch)
 							column.ColumnData.Add(VALUE_EMPTY);
 						else
 							throw new System.Exception("Format not supported");
@@ -744,7 +744,7 @@ namespace Wavelet_Tracker {
 		/// <param name="curColumn">Column at the cursor.</param>
 		private void handleEditKey(Gdk.Key keyCode, PatternEditorColumn curColumn) {
 			this.invalidateCache(cursorPosX, cursorPosY, cursorPosX, cursorPosY);
-			if(curColumn.columnFormat == ColumnFormat.HEX) {
+			if(curColumn.columnFormat == ColumnFormat.Decimal) {
 				int newValue;
 				if(this.Key2IntDez(keyCode, out newValue)) {
 				
@@ -758,7 +758,7 @@ namespace Wavelet_Tracker {
 					refreshColumn(curColumn);
 					QueueDraw();
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.PAT) {
+			} else if(curColumn.columnFormat == ColumnFormat.Pattern) {
 				String newValue;
 				if(Key2Pat(keyCode, curColumn.trackInfo.trackTarget.parameterName, out newValue)) {
 				
@@ -772,7 +772,7 @@ namespace Wavelet_Tracker {
 					refreshColumn(curColumn);
 					QueueDraw();
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.NOTEMACHINE) {
+			} else if(curColumn.columnFormat == ColumnFormat.Note) {
 				int newValue;
 				NoteEvent newNoteValue = null;
 				NoteEvent noteValue = (NoteEvent) curColumn.ColumnData[cursorPosY];
@@ -791,7 +791,7 @@ namespace Wavelet_Tracker {
 						QueueDraw();
 					}
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.INT) {
+			} else if(curColumn.columnFormat == ColumnFormat.Switch) {
 				int newValue;
 				if(this.Key2IntDez(keyCode, out newValue)) {
 					if (newValue > 1)
@@ -824,7 +824,7 @@ namespace Wavelet_Tracker {
 			MachineParameter target = curColumn.trackInfo.trackTarget;
 			string trackName = curColumn.trackInfo.trackName;
 			
-			if (curColumn.columnFormat == ColumnFormat.PAT) {
+			if (curColumn.columnFormat == ColumnFormat.Pattern) {
 				System.Collections.ArrayList cueList =
 					App.shortcuts.getArrangementTrackCues(target.parameterName, trackName);
 				for (int i=0; i<cueList.Count; i++) {
@@ -833,7 +833,7 @@ namespace Wavelet_Tracker {
 					string value = (string) cue.getAttribute("Pattern Name");
 					SetData(col, curIndex, value);
 				}
-			} else if (curColumn.columnFormat == ColumnFormat.HEX) {
+			} else if (curColumn.columnFormat == ColumnFormat.Decimal) {
 				if (curColumn.trackInfo.trackRoot == App.shortcuts.getArrangementRoot()) {
 					if (trackName.Equals("Tempo TPDB")) {
 						CompositionNode tempoTrack = App.shortcuts.getTempoTPDBTrackRoot();
