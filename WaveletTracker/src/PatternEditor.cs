@@ -996,14 +996,14 @@ namespace Wavelet_Tracker {
 					if(keyName.Equals(tool.toolKey)) {
 						this.checkSelectionArea();
 						if (this.selectionStartX >= 0) {
-							EditingTrack[] allColumns = new EditingTrack[this.columns.Count];
+							EditingTrack[] allTracks = new EditingTrack[this.columns.Count];
 							int i = 0;
 							foreach (PatternEditorColumn column in this.columns) {
-								allColumns[i] = column.trackInfo;
+								allTracks[i] = column.trackInfo;
 								i++;
 							}
 							tool.run(this.selectionStartX, this.selectionStartY, this.selectionEndX,
-									this.selectionEndY, allColumns);
+									this.selectionEndY, allTracks);
 							foreach (PatternEditorColumn column in this.columns)
 								this.refreshColumn(column);
 							this.QueueDraw();
