@@ -162,7 +162,7 @@ namespace Wavelet_Tracker {
 		/// <summary>
 		/// Colour for pens.
 		/// </summary>
-		private Color linePen = Color.FromArgb(255,0,255);
+		private Color lineColor = Color.FromArgb(255,0,255);
 		/// <summary>
 		/// Colour for text.
 		/// </summary>
@@ -325,14 +325,14 @@ namespace Wavelet_Tracker {
 			// pack table drawing area
 			hBox.PackStart(canvas, true, true, 0);
 			
-			Adjustment vAjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.1);
-			vScrollBar = new VScrollbar(vAjust);
+			Adjustment vAdjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.1);
+			vScrollBar = new VScrollbar(vAdjust);
 			vScrollBar.ValueChanged += new EventHandler(scrollBar_ValueChanged);
 			hBox.PackStart(vScrollBar, false, true, 0);
 			PackStart(hBox, true, true, 0);
 			
-			Adjustment hAjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.10);
-			hScrollBar = new HScrollbar(hAjust);
+			Adjustment hAdjust = new Adjustment(0.0, 0.0, 1.1, 0.05, 0.05, 0.10);
+			hScrollBar = new HScrollbar(hAdjust);
 			hScrollBar.ValueChanged += new EventHandler(scrollBar_ValueChanged);
 			PackStart(hScrollBar, false, true, 0);
 			
@@ -374,9 +374,9 @@ namespace Wavelet_Tracker {
 		/// </summary>
 		/// <param name="format">Column data format.</param>
 		/// <param name="digits">Number of digits to display.</param>
-		/// <param name="editRoot">EditingTrack to be displayed.</param>
+		/// <param name="track">EditingTrack to be displayed.</param>
 		/// <returns>PatternEditorColumn added.</returns>
-		public PatternEditorColumn AddColumn(ColumnFormat format, int digits, EditingTrack editRoot) {		
+		public PatternEditorColumn AddColumn(ColumnFormat format, int digits, EditingTrack track) {		
 			clearRowDataImages();
 			
 			// dispose of the images properly
@@ -385,7 +385,7 @@ namespace Wavelet_Tracker {
 					image.Dispose();
 			}
 		
-			PatternEditorColumn col = new PatternEditorColumn(editRoot, format, digits, rowCount);
+			PatternEditorColumn col = new PatternEditorColumn(track, format, digits, rowCount);
 			columns.Add(col);
 			
 			headerImages = new Image[columns.Count];
@@ -501,13 +501,13 @@ namespace Wavelet_Tracker {
 				if(rowCount > column.ColumnData.Count) {
 					int missingRows = rowCount - column.ColumnData.Count;
 					for (int j = 0; j < missingRows; j++) {
-						if (column.columnFormat == ColumnFormat.HEX)
+						if (column.columnFormat == ColumnFormat.Decimal)
 							column.ColumnData.Add(VALUE_EMPTY);
-						else if (column.columnFormat == ColumnFormat.NOTEMACHINE)
+						else if (column.columnFormat == ColumnFormat.Note)
 							column.ColumnData.Add(new NoteEvent(0, "Semitone Scale", VALUE_EMPTY, 0));
-						else if (column.columnFormat == ColumnFormat.PAT)
-							column.ColumnData.Add("");
-						else if (column.columnFormat == ColumnFormat.INT)
+						else if (column.columnFormat == ColumnFormat.Pattern)
+							column.ColumnData.Add(VALUE_EMPTY_P);
+						else if (column.columnFormat == ColumnFormat.Switch)
 							column.ColumnData.Add(VALUE_EMPTY);
 						else
 							throw new System.Exception("Format not supported");
@@ -744,12 +744,12 @@ namespace Wavelet_Tracker {
 		/// <param name="curColumn">Column at the cursor.</param>
 		private void handleEditKey(Gdk.Key keyCode, PatternEditorColumn curColumn) {
 			this.invalidateCache(cursorPosX, cursorPosY, cursorPosX, cursorPosY);
-			if(curColumn.columnFormat == ColumnFormat.HEX) {
+			if(curColumn.columnFormat == ColumnFormat.Decimal) {
 				int newValue;
 				if(this.Key2IntDez(keyCode, out newValue)) {
 				
-					object oldValue = curColumn.SetDigitDez(cursorPosY, digitPos, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, (newValue!=VALUE_INSERT)));
+					object editedValue = curColumn.SetDigitDez(cursorPosY, digitPos, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, (newValue!=VALUE_INSERT)));
 				
 					if (newValue!=VALUE_INSERT && newValue!=VALUE_BACKSPACE) {
 						MoveCursorDown(1);
@@ -758,12 +758,12 @@ namespace Wavelet_Tracker {
 					refreshColumn(curColumn);
 					QueueDraw();
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.PAT) {
+			} else if(curColumn.columnFormat == ColumnFormat.Pattern) {
 				String newValue;
 				if(Key2Pat(keyCode, curColumn.trackInfo.trackTarget.parameterName, out newValue)) {
 				
-					object oldValue = curColumn.setPattern(cursorPosY, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue.Equals(VALUE_INSERT_P))));
+					object editedValue = curColumn.setPattern(cursorPosY, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue.Equals(VALUE_INSERT_P))));
 				
 					if (!newValue.Equals(VALUE_INSERT_P) && !newValue.Equals(VALUE_BACKSPACE_P)) {
 						MoveCursorDown(1);
@@ -772,32 +772,32 @@ namespace Wavelet_Tracker {
 					refreshColumn(curColumn);
 					QueueDraw();
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.NOTEMACHINE) {
+			} else if(curColumn.columnFormat == ColumnFormat.Note) {
 				int newValue;
 				NoteEvent newNoteValue = null;
 				NoteEvent noteValue = (NoteEvent) curColumn.ColumnData[cursorPosY];
 				if(Key2Note(keyCode, "Semitone Scale", noteValue, out newValue, out newNoteValue)) {
 				
-					object oldValue = curColumn.SetNote(cursorPosY, newValue, newNoteValue);
+					object editedValue = curColumn.SetNote(cursorPosY, newValue, newNoteValue);
 					if (newValue >= -1) {
-						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, true));
+						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, true));
 						MoveCursorDown(1);
 						return;
 					} else {
-						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue==VALUE_INSERT)));
+						this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue==VALUE_INSERT)));
 						if (newValue==VALUE_OFF)
 							MoveCursorDown(1);
 						refreshColumn(curColumn);
 						QueueDraw();
 					}
 				}
-			} else if(curColumn.columnFormat == ColumnFormat.INT) {
+			} else if(curColumn.columnFormat == ColumnFormat.Switch) {
 				int newValue;
 				if(this.Key2IntDez(keyCode, out newValue)) {
 					if (newValue > 1)
 						newValue = 1;
-					object oldValue = curColumn.SetDigitDez(cursorPosY, curColumn.NumDigits-1, newValue);
-					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, oldValue, !(newValue==VALUE_INSERT)));
+					object editedValue = curColumn.SetDigitDez(cursorPosY, curColumn.NumDigits-1, newValue);
+					this.OnDataChanged(new DataChangedEventArgs(cursorPosY, curColumn.trackInfo, curColumn.columnFormat, editedValue, !(newValue==VALUE_INSERT)));
 				
 					if (newValue!=VALUE_INSERT && newValue!=VALUE_BACKSPACE) {
 						MoveCursorDown(1);
@@ -824,81 +824,74 @@ namespace Wavelet_Tracker {
 			MachineParameter target = curColumn.trackInfo.trackTarget;
 			string trackName = curColumn.trackInfo.trackName;
 			
-			if (curColumn.columnFormat == ColumnFormat.PAT) {
+			if (curColumn.columnFormat == ColumnFormat.Pattern) {
 				System.Collections.ArrayList cueList =
 					App.shortcuts.getArrangementTrackCues(target.parameterName, trackName);
-				int col2 = columns.IndexOf(curColumn);
 				for (int i=0; i<cueList.Count; i++) {
 					CompositionNode cue = (CompositionNode) cueList[i];
 					int curIndex = (int) cue.getAttribute("Index");
 					string value = (string) cue.getAttribute("Pattern Name");
-					SetData(col2, curIndex, value);
+					SetData(col, curIndex, value);
 				}
-			} else if (curColumn.columnFormat == ColumnFormat.HEX) {
+			} else if (curColumn.columnFormat == ColumnFormat.Decimal) {
 				if (curColumn.trackInfo.trackRoot == App.shortcuts.getArrangementRoot()) {
 					if (trackName.Equals("Tempo TPDB")) {
-						CompositionNode machineTrack = App.shortcuts.getTempoTPDBTrackRoot();
-						ArrayList children = machineTrack.getChildren();
-						int col2 = columns.IndexOf(curColumn);
+						CompositionNode tempoTrack = App.shortcuts.getTempoTPDBTrackRoot();
+						ArrayList children = tempoTrack.getChildren();
 						for (int i = 0; i < children.Count; i++) {
 							CompositionNode command = (CompositionNode) children[i];
-							int curIndex = (int)(int) command.getAttribute("Index");
-							int value = (int)(int) command.getAttribute("Tempo TPDB");
-							SetData(col2, curIndex, value);
+							int curIndex = (int) command.getAttribute("Index");
+							int value = (int) command.getAttribute("Tempo TPDB");
+							SetData(col, curIndex, value);
 						}
 					} else if (trackName.Equals("Tempo BPDM")) {
-						CompositionNode machineTrack = App.shortcuts.getTempoBPDMTrackRoot();
-						ArrayList children = machineTrack.getChildren();
-						int col2 = columns.IndexOf(curColumn);
+						CompositionNode tempoTrack = App.shortcuts.getTempoBPDMTrackRoot();
+						ArrayList children = tempoTrack.getChildren();
 						for (int i = 0; i < children.Count; i++) {
 							CompositionNode command = (CompositionNode) children[i];
-							int curIndex = (int)(int) command.getAttribute("Index");
-							int value = (int)(int) command.getAttribute("Tempo BPDM");
-							SetData(col2, curIndex, value);
+							int curIndex = (int) command.getAttribute("Index");
+							int value = (int) command.getAttribute("Tempo BPDM");
+							SetData(col, curIndex, value);
 						}
 					}
 				} else {
 					if (target.parameterType == ParameterType.ParameterValue) {
 						List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-						int col2 = columns.IndexOf(curColumn);
 						foreach (CompositionNode command in children) {
 							if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 								int curIndex = (int) command.getAttribute("Index");
 								int value = (int) command.getAttribute("Value");
-								SetData(col2, curIndex, value);
+								SetData(col, curIndex, value);
 							}
 						}
 					} else if (target.parameterType == ParameterType.ParameterContinuous) {
 						List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-						int col2 = columns.IndexOf(curColumn);
 						foreach (CompositionNode command in children) {
 							if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 								int curIndex = (int) command.getAttribute("Index");
 								float value = (float) command.getAttribute("Value");
 								int value2 = (int) (value*9999.9);
-								SetData(col2, curIndex, value2);
+								SetData(col, curIndex, value2);
 							}
 						}
 					}
 				}
 			} else if (target.parameterType == ParameterType.ParameterToggle) {
 				List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-				int col2 = columns.IndexOf(curColumn);
 				foreach (CompositionNode command in children) {
 					if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 						int curIndex = (int) command.getAttribute("Index");
 						bool value = (bool) command.getAttribute("Value");
 						if (curIndex < rowCount) {
 							if(value)
-								SetData(col2, curIndex, 1);
+								SetData(col, curIndex, 1);
 							else
-								SetData(col2, curIndex, 0);
+								SetData(col, curIndex, 0);
 						}
 					}
 				}
 			} else if (target.parameterType == ParameterType.ParameterNote) {
 				List<CompositionNode> children = curColumn.trackInfo.trackRoot.getChildren("Command");
-				int col2 = columns.IndexOf(curColumn);
 				foreach (CompositionNode command in children) {
 					if (((string) command.getAttribute("Parameter")).Equals(target.parameterName)) {
 						int index = (int) command.getAttribute("Index");
@@ -908,7 +901,7 @@ namespace Wavelet_Tracker {
 							 finetune = (int) command.getAttribute("Note Finetune");
 						}
 						NoteEvent ne = new NoteEvent(0, "Semitone Scale", note, finetune);
-						SetData(col2, index, ne);
+						SetData(col, index, ne);
 					}
 				}
 			}
@@ -1003,14 +996,14 @@ namespace Wavelet_Tracker {
 					if(keyName.Equals(tool.toolKey)) {
 						this.checkSelectionArea();
 						if (this.selectionStartX >= 0) {
-							EditingTrack[] allColumns = new EditingTrack[this.columns.Count];
+							EditingTrack[] allTracks = new EditingTrack[this.columns.Count];
 							int i = 0;
 							foreach (PatternEditorColumn column in this.columns) {
-								allColumns[i] = column.trackInfo;
+								allTracks[i] = column.trackInfo;
 								i++;
 							}
 							tool.run(this.selectionStartX, this.selectionStartY, this.selectionEndX,
-									this.selectionEndY, allColumns);
+									this.selectionEndY, allTracks);
 							foreach (PatternEditorColumn column in this.columns)
 								this.refreshColumn(column);
 							this.QueueDraw();
@@ -1093,7 +1086,7 @@ namespace Wavelet_Tracker {
 		/// <param name="sVal">Value returned.</param>
 		/// <returns>Bool indicating if key pressed was a pattern key or not.</returns>
 		private bool Key2Pat(Gdk.Key key, string machineName, out String sVal) {
-			int row = 0;
+			int patternIndex = 0;
 			switch(key) {
 				case Key.space:
 					sVal = VALUE_EMPTY_P;
@@ -1108,58 +1101,58 @@ namespace Wavelet_Tracker {
 					sVal = VALUE_INSERT_P;
 					return true;
 				case Key.Key_1:
-					row = 0;
+					patternIndex = 0;
 					break;
 				case Key.Key_2:
-					row = 1;
+					patternIndex = 1;
 					break;
 				case Key.Key_3:
-					row = 2;
+					patternIndex = 2;
 					break;
 				case Key.Key_4:
-					row = 3;
+					patternIndex = 3;
 					break;
 				case Key.Key_5:
-					row = 4;
+					patternIndex = 4;
 					break;
 				case Key.Key_6:
-					row = 5;
+					patternIndex = 5;
 					break;
 				case Key.Key_7:
-					row = 6;
+					patternIndex = 6;
 					break;
 				case Key.Key_8:
-					row = 7;
+					patternIndex = 7;
 					break;
 				case Key.Key_9:
-					row = 8;
+					patternIndex = 8;
 					break;
 				case Key.Key_0:
-					row = 9;
+					patternIndex = 9;
 					break;
 				case Key.Q:
 				case Key.q:
-					row = 10;
+					patternIndex = 10;
 					break;
 				case Key.W:
 				case Key.w:
-					row = 11;
+					patternIndex = 11;
 					break;
 				case Key.E:
 				case Key.e:
-					row = 12;
+					patternIndex = 12;
 					break;
 				case Key.R:
 				case Key.r:
-					row = 13;
+					patternIndex = 13;
 					break;
 				case Key.T:
 				case Key.t:
-					row = 14;
+					patternIndex = 14;
 					break;
 				case Key.Y:
 				case Key.y:
-					row = 15;
+					patternIndex = 15;
 					break;
 				default:					
 					sVal = "[ERROR]";	
@@ -1167,11 +1160,11 @@ namespace Wavelet_Tracker {
 			}
 			if (machineName != null && App.shortcuts != null) {
 				ArrayList list = App.shortcuts.getPatterns(machineName);
-				if (row >= list.Count) {
+				if (patternIndex >= list.Count) {
 					sVal = "[ERROR]";	
 					return false;
 				}
-				sVal = (string) ((CompositionNode) list[row]).getAttribute("Pattern Name");
+				sVal = (string) ((CompositionNode) list[patternIndex]).getAttribute("Pattern Name");
 				return true;
 				
 			}
@@ -1221,26 +1214,26 @@ namespace Wavelet_Tracker {
 							}
 						}
 					} else if(digitPos == 2 && currVal != null && currVal.note > 0) {
-						int p1;
-						if(Key2IntDez(key, out p1)) {
+						int octaveTens;
+						if(Key2IntDez(key, out octaveTens)) {
 							val = currVal.note;
 							int oct = val / scaleDef.notesPerOctave;
 							int n = val % scaleDef.notesPerOctave;
 							
-							int oldP1 = oct % 10;							
-							oct = p1 * 10 + oldP1;
+							int octaveUnits = oct % 10;							
+							oct = octaveTens * 10 + octaveUnits;
 							val = oct * scaleDef.notesPerOctave + n;
 							return val < scaleDef.getMaxNote();
 						}
 					} else if(digitPos == 3 && currVal != null && currVal.note > 0) { 
-						int p2;
-						if(Key2IntDez(key, out p2)) {
+						int octaveUnits;
+						if(Key2IntDez(key, out octaveUnits)) {
 							val = currVal.note;
 							int oct = val / scaleDef.notesPerOctave;
 							int n = val % scaleDef.notesPerOctave;
 							
-							int oldP2 = oct / 10; 
-							oct = oldP2 * 10 + p2;
+							int octaveTens = oct / 10; 
+							oct = octaveTens * 10 + octaveUnits;
 							val = oct * scaleDef.notesPerOctave + n;
 							return val < scaleDef.getMaxNote();
 						}
@@ -1253,26 +1246,26 @@ namespace Wavelet_Tracker {
 							return true;
 						}
 					} else if(digitPos == 5 && currVal != null && currVal.note > 0) {
-						int pit;
-						if(this.Key2IntDez(key, out pit)) {
+						int tens;
+						if(this.Key2IntDez(key, out tens)) {
 							int fineTune = currVal.fineTune;
 							if (fineTune < 0)
-								pit = -pit;
-							int skip = fineTune % 10;
-							fineTune = pit*10+skip;
+								tens = -tens;
+							int units = fineTune % 10;
+							fineTune = tens*10+units;
 							currVal.fineTune = fineTune;
 							noteVal = currVal;
 							val = 1;
 							return true;
 						}
 					} else if(digitPos == 6 && currVal != null && currVal.note > 0) {
-						int pit;
-						if(this.Key2IntDez(key, out pit)) {
+						int units;
+						if(this.Key2IntDez(key, out units)) {
 							int fineTune = currVal.fineTune;
 							if (fineTune < 0)
-								pit = -pit;
-							int skip = fineTune/10;
-							fineTune = pit + (skip*10);
+								units = -units;
+							int tens = fineTune/10;
+							fineTune = units + (tens*10);
 							currVal.fineTune = fineTune;
 							noteVal = currVal;
 							val = 1;
@@ -1328,8 +1321,8 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Sender.</param>
 		/// <param name="e">Event arguments.</param>
 		private void setStartMarkerClicked (object o, EventArgs e) {
-			int x = ContextMenu.mouseY;
-			this.setStartMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
+			int y = ContextMenu.mouseY;
+			this.setStartMarker(Math.Min(this.getRowFromMouseCursor(y), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1338,8 +1331,8 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Sender.</param>
 		/// <param name="e">Event arguments.</param>
 		private void setEndMarkerClicked (object o, EventArgs e) {
-			int x = ContextMenu.mouseY;
-			this.setEndMarker(Math.Min(this.getRowFromMouseCursor(x), rowCount - 1));
+			int y = ContextMenu.mouseY;
+			this.setEndMarker(Math.Min(this.getRowFromMouseCursor(y), rowCount - 1));
 		}
 		
 		/// <summary>
@@ -1673,7 +1666,7 @@ namespace Wavelet_Tracker {
 		private int getRowFromMouseCursor(int mouseY) {
 			if (mouseY/fontHeight < HEADER_ROWS)
 				return -1;
-			return (int)(vScrollBar.Value*rowCount)+mouseY/fontHeight-3;
+			return (int)(vScrollBar.Value*rowCount)+mouseY/fontHeight-HEADER_ROWS;
 		}
 		
 		/// <summary>
@@ -1724,9 +1717,6 @@ namespace Wavelet_Tracker {
 		/// <param name="o">Gtk.Object which raised this event</param>
 		/// <param name="args">Event Arguments (Gtk.ExposeEventArgs)</param>
 		private void canvas_ExposeEvent(object o, ExposeEventArgs args) {
-			int newCount = 0;
-			int copiedCount = 0;
-			
 			Gdk.Window drawWindow = canvas.GdkWindow;
 			Gdk.Rectangle extents = canvas.Allocation;
 			
@@ -1779,18 +1769,17 @@ namespace Wavelet_Tracker {
 						if (cImg != null && cImg.lastUsed < currTicks-cutOff) {
 							this.invalidateCache(a, b, a, b);
 							numCached--;
-							newCount++;
 						}
 					}
 				}
-				cutOff = (long)(((double) cutOff)*0.9);
+				cutOff = (long)(cutOff*0.9);
 			}
 			
-			RectangleF srcRec = new RectangleF(0, headerY+gapY,
+			RectangleF dstRec = new RectangleF(0, headerY+gapY,
 					width, numRows*fontHeight);
-			RectangleF dstRec = new RectangleF(0, firstRow*fontHeight,
+			RectangleF srcRec = new RectangleF(0, firstRow*fontHeight,
 					width, numRows*fontHeight);
-			g.DrawImage(rowIndexImage, srcRec, dstRec, GraphicsUnit.Pixel);
+			g.DrawImage(rowIndexImage, dstRec, srcRec, GraphicsUnit.Pixel);
 			
 			int curX = width+fontWidth;
 			for (int i=firstCol; i<=lastCol && i<columns.Count; i++) {
@@ -1805,7 +1794,6 @@ namespace Wavelet_Tracker {
 						rowDataImages[i,j] =
 							this.drawRowData(j, (PatternEditorColumn) columns[i]);
 						current = rowDataImages[i,j];
-						copiedCount++;
 					}
 					g.DrawImageUnscaled(current.image, curX, headerY+(j-firstRow)*fontHeight+gapY);
 					current.lastUsed = currTicks;
