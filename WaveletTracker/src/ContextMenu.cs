@@ -106,15 +106,15 @@ namespace Wavelet_Tracker {
 		protected override bool OnButtonPressEvent(EventButton evnt) {
 			int y = (int)evnt.Y;
 
-			int items = (y - IMAGE_SIZE) / ITEM_SIZE;
+			int index = (y - IMAGE_SIZE) / ITEM_SIZE;
 			// the first and last rows of a long menu hold its scroll arrows, not items: a click there keeps the menu open
-			if (menuItems.Count > MAX_ITEMS && (items <= 0 || items >= MAX_ITEMS - 1)) return false;
+			if (menuItems.Count > MAX_ITEMS && (index <= 0 || index >= MAX_ITEMS - 1)) return false;
 			// destroy ourselves then cleanup parent (WiringEditor) is notified.
 			Destroy();
-			items += displayOffset;
+			index += displayOffset;
 
-			if (items >= 0 && items < menuItems.Count) {
-				ContextMenuItem item = (ContextMenuItem)menuItems[items];
+			if (index >= 0 && index < menuItems.Count) {
+				ContextMenuItem item = (ContextMenuItem)menuItems[index];
 				if (item.handler != null) { 
 					item.handler(item, null);
 				}
