@@ -310,7 +310,7 @@ namespace Wavelet_Tracker {
 					owner.cancelEvent = true;
 					if(owner.newWireDest==null) {
 						owner.tooltipText = inputs[i].name;
-						owner.tooltopLoc = getInputPos(inputs[i].name);
+						owner.tooltipLoc = getInputPos(inputs[i].name);
 						hoverInputArea = inputAreas[i];
 						hoveringInput = inputs[i];
 					}
@@ -329,7 +329,7 @@ namespace Wavelet_Tracker {
 					owner.cancelEvent = true;
 					if(owner.newWireSource==null) {
 						owner.tooltipText = outputs[i].name;
-						owner.tooltopLoc = getOutputPos(outputs[i].name);
+						owner.tooltipLoc = getOutputPos(outputs[i].name);
 						hoverOutputArea = outputAreas[i];
 						hoveringOutput = outputs[i];
 					}

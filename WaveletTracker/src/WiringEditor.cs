@@ -22,7 +22,7 @@ namespace Wavelet_Tracker {
 		ArrayList insertDefs;
 
 		public string tooltipText;
-		public Gdk.Point tooltopLoc = new Gdk.Point();
+		public Gdk.Point tooltipLoc = new Gdk.Point();
 		public Gtk.Dialog menuWindow;
 		Pen workPen;
 		public Gtk.Scrollbar hscroll;
@@ -111,9 +111,9 @@ namespace Wavelet_Tracker {
 			gWin.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
 			
 			// erase background
-			Brush xBrush = new SolidBrush(System.Drawing.Color.FromArgb(180, 180,180));
-			gWin.FillRectangle(xBrush, new RectangleF(0, 0, width, height));
-			xBrush.Dispose();
+			Brush backgroundBrush = new SolidBrush(System.Drawing.Color.FromArgb(180, 180,180));
+			gWin.FillRectangle(backgroundBrush, new RectangleF(0, 0, width, height));
+			backgroundBrush.Dispose();
 
 			// lets draw!
 			for (int i = 0; i < widgets.Count; i++) {
@@ -126,7 +126,7 @@ namespace Wavelet_Tracker {
 				Brush brush = new SolidBrush(System.Drawing.Color.FromArgb(255, 255, 255));
 				System.Drawing.Font font = new System.Drawing.Font("", 8);
 				gWin.DrawString(tooltipText, font, brush, 
-								tooltopLoc.X, tooltopLoc.Y);
+								tooltipLoc.X, tooltipLoc.Y);
 				font.Dispose();
 				brush.Dispose();
 			}
