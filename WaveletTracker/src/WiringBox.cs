@@ -36,8 +36,8 @@ namespace Wavelet_Tracker {
 		}
 		private Brush backBrush(MachineLimitations limitations) {
 			Color col = getBoxColour(limitations);
-			Color col2 = Color.FromArgb((byte)(col.R*0.7f),(byte)(col.G*0.7f),(byte)(col.B*0.7f));
-			return new SolidBrush(col2);
+			Color darker = Color.FromArgb((byte)(col.R*0.7f),(byte)(col.G*0.7f),(byte)(col.B*0.7f));
+			return new SolidBrush(darker);
 		}
 		private Color getBoxColour(MachineLimitations limitations) {
 			if(limitations==(MachineLimitations.DCOffset | MachineLimitations.Dependent | MachineLimitations.Envelopes))
@@ -76,7 +76,7 @@ namespace Wavelet_Tracker {
 			this.boxImage = null;
 		}
 
-		public override void Paint(Graphics g, Gdk.Rectangle a) {
+		public override void Paint(Graphics g, Gdk.Rectangle area) {
 			machineName = (string)machineDef.getAttribute("Machine Name");
 			CompositionNode position = machineDef.getChild("Position");
 			bool isMasterMachine = (bool)machineDef.getAttribute("Master");
@@ -87,8 +87,8 @@ namespace Wavelet_Tracker {
 			xPos -= owner.hScroll();
 			yPos -= owner.vScroll();
 			
-			currXPos = (int)(xPos*a.Width*owner.zoom);
-			currYPos = (int)(yPos*a.Height*owner.zoom);
+			currXPos = (int)(xPos*area.Width*owner.zoom);
+			currYPos = (int)(yPos*area.Height*owner.zoom);
 
 			currXPos -= owner.machXSize/2;
 			currYPos -= owner.machYSize/2;
@@ -115,13 +115,13 @@ namespace Wavelet_Tracker {
 			Graphics g = Graphics.FromImage(image);
 
 			//find our machine for reflection properties
-			MachineParameterisedBase m = App.audio.findMachineReflection(machineName);
+			MachinePlaybackBase m = App.audio.findMachineReflection(machineName);
 
 			//is it a machine?
 			if(m!=null) {
-				Brush brush = isMasterMachine ? mboxBrush : boxBrush(((MachinePlaybackBase)m).machineLimitations);
+				Brush brush = isMasterMachine ? mboxBrush : boxBrush(m.machineLimitations);
 				g.FillRectangle(brush,0,0,boxArea.Width,boxArea.Height);
-				Brush back = isMasterMachine ? mbackBrush : backBrush(((MachinePlaybackBase)m).machineLimitations);
+				Brush back = isMasterMachine ? mbackBrush : backBrush(m.machineLimitations);
 				g.FillRectangle(back,0,0,inputArea.Width,inputArea.Height);
 				g.FillRectangle(back,inputArea.Width+textArea.Width,0,outputArea.Width,outputArea.Height);
 				if(!isMasterMachine) {
@@ -141,7 +141,7 @@ namespace Wavelet_Tracker {
 				f.Dispose();
 
 				//draw our input jack areas
-				inputs = ((MachinePlaybackBase)m).inputs;
+				inputs = m.inputs;
 				inputAreas = new Gdk.Rectangle[inputs.Length];
 				int numXBoxes = 1;
 				int numYBoxes = 2;
@@ -171,7 +171,7 @@ namespace Wavelet_Tracker {
 				}
 
 				//draw our output jack areas
-				outputs = ((MachinePlaybackBase)m).outputs;
+				outputs = m.outputs;
 				outputAreas = new Gdk.Rectangle[outputs.Length];
 				numXBoxes = 1;
 				numYBoxes = 2;
@@ -185,7 +185,7 @@ namespace Wavelet_Tracker {
 				ySizeOfBox = (float)(outputArea.Height-1)/(float)(numYBoxes);
 				connNum = 0;
 				for(int xVal=0; xVal<numXBoxes; ++xVal) {
-					float xFrom = (float)(inputArea.Width+textArea.Width+xSizeOfBox*xVal);
+					float xFrom = inputArea.Width+textArea.Width+xSizeOfBox*xVal;
 					float xTo = xFrom + xSizeOfBox;
 					for(int yVal=0; yVal<numYBoxes; ++yVal) {
 						float yFrom = 0.0f + ySizeOfBox*yVal;
@@ -294,7 +294,7 @@ namespace Wavelet_Tracker {
 				if(yPos>1.0f) yPos = 1.0f;
 				if(yPos<minVal) yPos = minVal;
 
-				CompositionNode position = (CompositionNode)machineDef.getChild("Position");
+				CompositionNode position = machineDef.getChild("Position");
 				position.setAttribute("X Pos",xPos);
 				position.setAttribute("Y Pos",yPos);
 
@@ -427,9 +427,9 @@ namespace Wavelet_Tracker {
 			return machineName.Equals((string)machineDef.getAttribute("Machine Name"));
 		}
 		public Gdk.Point getInputPos(string inputName) {
-			MachineParameterisedBase m = App.audio.findMachineReflection(machineName);
+			MachinePlaybackBase m = App.audio.findMachineReflection(machineName);
 			if(m!=null) {
-				MachineConnection[] inputs = ((MachinePlaybackBase)m).inputs;
+				MachineConnection[] inputs = m.inputs;
 				for(int j=0; j<inputs.Length; ++j) {
 					if(inputs[j].name.Equals(inputName)) {
 						int xPos = inputAreas[j].Location.X + currXPos;
@@ -443,10 +443,10 @@ namespace Wavelet_Tracker {
 			return boxArea.Location;
 		}
 		public Gdk.Point getOutputPos(string outputName) {
-			MachineParameterisedBase m = App.audio.findMachineReflection(machineName);
+			MachinePlaybackBase m = App.audio.findMachineReflection(machineName);
 			if(m==null)
 				return new Gdk.Point();
-			MachineConnection[] outputs = ((MachinePlaybackBase)m).outputs;
+			MachineConnection[] outputs = m.outputs;
 			for(int j=0; j<outputs.Length; ++j) {
 				if(outputs[j].name.Equals(outputName)) {
 					int xPos = outputAreas[j].Location.X + currXPos;
