@@ -643,17 +643,17 @@ namespace Wavelet_Tracker
 				}
 			}
 			
-			int commandI = 0;
+			int commandValue = 0;
 			if(e.newValue is NoteEvent)
-			{commandI = ((NoteEvent) e.newValue).note;}
+			{commandValue = ((NoteEvent) e.newValue).note;}
 			else
-			{commandI = ((int) e.newValue);}
+			{commandValue = ((int) e.newValue);}
 			
-			if(commandI < 0)
+			if(commandValue < 0)
 			{
-				if(commandI == (-1))
+				if(commandValue == PatternEditor.VALUE_EMPTY)
 				{}
-				else if(commandI == (-2))
+				else if(commandValue == PatternEditor.VALUE_BACKSPACE)
 				{
 					for(int x = 0; x < commands.Count; x++)
 					{
@@ -668,7 +668,7 @@ namespace Wavelet_Tracker
 						}
 					}
 				}
-				else if(commandI == (-3))
+				else if(commandValue == PatternEditor.VALUE_INSERT)
 				{
 					int patternLength = (int) e.targetTrack.patternDef.getAttribute("Pattern Length");
 
@@ -694,12 +694,12 @@ namespace Wavelet_Tracker
 						}
 					}
 				}
-				else if(commandI == (-4))
+				else if(commandValue == PatternEditor.VALUE_OFF)
 				{
 					CompositionNode note = new CompositionNode("Command");
 					note.setAttribute("Index",e.yPos);
 					note.setAttribute("Parameter",param.parameterName);
-					note.setAttribute("Value",commandI);
+					note.setAttribute("Value",commandValue);
 					note.setAttribute("Note Finetune",((NoteEvent) e.newValue).fineTune);
 					target.addChild(note);
 				}
@@ -730,7 +730,7 @@ namespace Wavelet_Tracker
 				}
 				else if(e.colFormat == ColumnFormat.Note)
 				{
-					command.setAttribute("Value",commandI);
+					command.setAttribute("Value",commandValue);
 					command.setAttribute("Note Finetune",((NoteEvent) e.newValue).fineTune);
 				}
 				else
