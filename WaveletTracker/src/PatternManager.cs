@@ -182,7 +182,7 @@ namespace Wavelet_Tracker
 				}
 				foreach(MachineParameter parameter in parameters)
 				{
-					if(!(parameter.parameterGroup == trackNum))
+					if(parameter.parameterGroup != trackNum)
 					{
 						continue;
 					}
@@ -198,7 +198,7 @@ namespace Wavelet_Tracker
 				}
 				foreach(MachineParameter parameter in parameters)
 				{
-					if(!(parameter.parameterGroup == trackNum))
+					if(parameter.parameterGroup != trackNum)
 					{
 						continue;
 					}
@@ -212,25 +212,21 @@ namespace Wavelet_Tracker
 		{
 			if(param.parameterType == ParameterType.Discrete)
 			{
-				MachineParameterDiscrete discreteParam = (MachineParameterDiscrete) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Value,3,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Switch)
 			{
-				MachineParameterSwitch switchParam = (MachineParameterSwitch) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Boolean,3,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Continuous)
 			{
-				MachineParameterContinuous continuousParam = (MachineParameterContinuous) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Value,4,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Note)
 			{
-				MachineParameterNote noteParam = (MachineParameterNote) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Note,7,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
@@ -366,11 +362,11 @@ namespace Wavelet_Tracker
 
 				MachineParameter[] parameters = machine.parameters;
 			
-				ArrayList parametersL = new ArrayList(parameters);
-				while(parametersL.Count > 0)
+				ArrayList remainingParameters = new ArrayList(parameters);
+				while(remainingParameters.Count > 0)
 				{
-					MachineParameter parameter = (MachineParameter) parametersL[0];
-					parametersL.RemoveAt(0);
+					MachineParameter parameter = (MachineParameter) remainingParameters[0];
+					remainingParameters.RemoveAt(0);
 					
 					if(parameter.parameterGroup == 0)
 					{
@@ -379,16 +375,16 @@ namespace Wavelet_Tracker
 					string trackName = parameter.parameterName;
 					
 					int o = 0;
-					MachineParameter param2;
-					for(o = 0; o < parametersL.Count; o++)
+					MachineParameter otherParameter;
+					for(o = 0; o < remainingParameters.Count; o++)
 					{
-						param2 = (MachineParameter) parametersL[o];
-						if(!(param2.parameterGroup == parameter.parameterGroup))
+						otherParameter = (MachineParameter) remainingParameters[o];
+						if(otherParameter.parameterGroup != parameter.parameterGroup)
 						{
 							continue;
 						}
-						trackName = trackName + ", " + param2.parameterName;
-						parametersL.RemoveAt(o);
+						trackName = trackName + ", " + otherParameter.parameterName;
+						remainingParameters.RemoveAt(o);
 						o--;
 					}
 					trackList.AppendValues(trackName,new PatternTrackItem(trackName,parameter.parameterGroup));
@@ -536,8 +532,8 @@ namespace Wavelet_Tracker
 				
 				return;
 			}
-			PatternTrackItem selInstrument = this.getSelectedTrackObj();
-			int groupNum = selInstrument.groupNum;
+			PatternTrackItem selTrackGroup = this.getSelectedTrackObj();
+			int groupNum = selTrackGroup.groupNum;
 			if(groupNum == 0){return;}
 			
 			if(this.getSelectedPattern() == null)
@@ -589,7 +585,7 @@ namespace Wavelet_Tracker
 			{
 				return;
 			}
-			string parameterName = ((PatternEditorColumn) this.patternEditor.GetCurrentColumn()).trackInfo.trackTarget.parameterName;
+			string parameterName = this.patternEditor.GetCurrentColumn().trackInfo.trackTarget.parameterName;
 			MachineParameterisedBase machine = (MachineParameterisedBase) this.getSelectedMachineObj();
 			MachineParameter[] parameters = machine.parameters;
 			
@@ -605,7 +601,7 @@ namespace Wavelet_Tracker
 					if(!App.window.showQuestion("Are you sure you want to remove the track under the cursor?","Confirmation"))
 					{return;}
 					
-					string trackName = ((PatternEditorColumn) patternEditor.GetCurrentColumn()).trackInfo.trackName;
+					string trackName = patternEditor.GetCurrentColumn().trackInfo.trackName;
 					
 					CompositionNode trackHolder = this.getSelectedPatternObj();
 					
