@@ -143,9 +143,7 @@ namespace Wavelet_Tracker
 			Gtk.TreePath path;
 			path = this.getSelectedPattern();
 			CompositionNode patternDef = null;
-			if(!this.patternList.GetIter(out iter,path))
-			{}
-			else
+			if(this.patternList.GetIter(out iter,path))
 			{
 				patternDef = ((CompositionNode) this.patternList.GetValue(iter,1));
 			}
@@ -159,9 +157,7 @@ namespace Wavelet_Tracker
 			
 			MachineBase selectedMachine = null;
 			path = this.getSelectedMachine();
-			if(!this.machineList.GetIter(out iter,path))
-			{}
-			else
+			if(this.machineList.GetIter(out iter,path))
 			{
 				selectedMachine = ((MachineBase) this.machineList.GetValue(iter,1));
 			}
@@ -273,9 +269,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedMachine();
 		
-			if(!machineList.GetIter(out iter,path))
-			{}
-			else
+			if(machineList.GetIter(out iter,path))
 			{
 				item = ((MachineBase) machineList.GetValue(iter,1));
 			}
@@ -294,10 +288,7 @@ namespace Wavelet_Tracker
 			patternList.Clear();
 			
 			MachineBase selMachine = getSelectedMachineObj();
-			if(selMachine == null)
-			{
-			}
-			else
+			if(selMachine != null)
 			{
 				ArrayList patterns = App.shortcuts.getPatterns();
 			
@@ -335,9 +326,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedPattern();
 		
-			if(!this.patternList.GetIter(out iter,path))
-			{}
-			else
+			if(this.patternList.GetIter(out iter,path))
 			{
 				return ((CompositionNode) patternList.GetValue(iter,1));
 			}
@@ -413,9 +402,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedTrack();
 		
-			if(!this.trackList.GetIter(out iter,path))
-			{}
-			else
+			if(this.trackList.GetIter(out iter,path))
 			{
 				return ((PatternTrackItem) trackList.GetValue(iter,1));
 			}
