@@ -48,19 +48,19 @@ namespace Wavelet_Tracker
 				patternEditorBox.PackStart(patternEditor, true, true, 0);
 				Pack1(patternEditorBox, true, true);
 			Gtk.VPaned trackBox = new Gtk.VPaned();
-				Gtk.ScrolledWindow machineListForScroll = new Gtk.ScrolledWindow();
-				machineListForScroll.WidthRequest = 200;
+				Gtk.ScrolledWindow listScroll = new Gtk.ScrolledWindow();
+				listScroll.WidthRequest = 200;
 				machineList = new Gtk.ListStore(typeof(string), typeof(object));
 				machineListWidget = new Gtk.TreeView(machineList);
 				machineListWidget.AppendColumn("Machines", new Gtk.CellRendererText(), "text", 0);
 				machineListWidget.CursorChanged += this.machineList_SelectedIndexChanged;
 				machineListWidget.EnableSearch = false;
 				machineListWidget.HeightRequest = 120;
-				machineListForScroll.Add(machineListWidget);
-				trackBox.Pack1(machineListForScroll, false, true);
+				listScroll.Add(machineListWidget);
+				trackBox.Pack1(listScroll, false, true);
 					Gtk.VPaned templateSideBox = new Gtk.VPaned();
-					machineListForScroll = new Gtk.ScrolledWindow();
-					machineListForScroll.WidthRequest = 200;
+					listScroll = new Gtk.ScrolledWindow();
+					listScroll.WidthRequest = 200;
 						Gtk.VBox templateListBox = new Gtk.VBox();
 						patternList = new Gtk.ListStore(typeof(string), typeof(object));
 						patternListWidget = new Gtk.TreeView(patternList);
@@ -68,8 +68,8 @@ namespace Wavelet_Tracker
 						patternListWidget.CursorChanged += this.patternList_SelectedIndexChanged;
 						patternListWidget.EnableSearch = false;
 						patternListWidget.HeightRequest = 150;
-						machineListForScroll.Add(patternListWidget);
-						templateListBox.PackStart(machineListForScroll, true, true, 0);
+						listScroll.Add(patternListWidget);
+						templateListBox.PackStart(listScroll, true, true, 0);
 						Gtk.HBox buttonBox1 = new Gtk.HBox();
 						Gtk.Button actionButton = new Gtk.Button("Pattern Properties");
 						actionButton.Clicked += this.patternProps_Clicked;
@@ -88,15 +88,15 @@ namespace Wavelet_Tracker
 						templateListBox.PackStart(buttonBox2, false, true, 0);
 						templateSideBox.Pack1(templateListBox, true, true);
 						Gtk.VBox instanceListBox = new Gtk.VBox();
-						machineListForScroll = new Gtk.ScrolledWindow();
-						machineListForScroll.WidthRequest = 200;
+						listScroll = new Gtk.ScrolledWindow();
+						listScroll.WidthRequest = 200;
 						trackList = new Gtk.ListStore(typeof(string), typeof(object));
 						trackListWidget = new Gtk.TreeView(trackList);
 						trackListWidget.AppendColumn("Tracks", new Gtk.CellRendererText(), "text", 0);
 						trackListWidget.EnableSearch = false;
 						trackListWidget.HeightRequest = 60;
-						machineListForScroll.Add(trackListWidget);
-						instanceListBox.PackStart(machineListForScroll, true, true, 0);
+						listScroll.Add(trackListWidget);
+						instanceListBox.PackStart(listScroll, true, true, 0);
 						templateSideBox.Pack2(instanceListBox, false, true);
 						Gtk.Button sideButton = new Gtk.Button("Add Track");
 						sideButton.Clicked += this.addTrack_Clicked;
@@ -143,9 +143,7 @@ namespace Wavelet_Tracker
 			Gtk.TreePath path;
 			path = this.getSelectedPattern();
 			CompositionNode patternDef = null;
-			if(!this.patternList.GetIter(out iter,path))
-			{}
-			else
+			if(this.patternList.GetIter(out iter,path))
 			{
 				patternDef = ((CompositionNode) this.patternList.GetValue(iter,1));
 			}
@@ -159,9 +157,7 @@ namespace Wavelet_Tracker
 			
 			MachineBase selectedMachine = null;
 			path = this.getSelectedMachine();
-			if(!this.machineList.GetIter(out iter,path))
-			{}
-			else
+			if(this.machineList.GetIter(out iter,path))
 			{
 				selectedMachine = ((MachineBase) this.machineList.GetValue(iter,1));
 			}
@@ -182,7 +178,7 @@ namespace Wavelet_Tracker
 				}
 				foreach(MachineParameter parameter in parameters)
 				{
-					if(!(parameter.parameterGroup == trackNum))
+					if(parameter.parameterGroup != trackNum)
 					{
 						continue;
 					}
@@ -198,7 +194,7 @@ namespace Wavelet_Tracker
 				}
 				foreach(MachineParameter parameter in parameters)
 				{
-					if(!(parameter.parameterGroup == trackNum))
+					if(parameter.parameterGroup != trackNum)
 					{
 						continue;
 					}
@@ -212,25 +208,21 @@ namespace Wavelet_Tracker
 		{
 			if(param.parameterType == ParameterType.Discrete)
 			{
-				MachineParameterDiscrete discreteParam = (MachineParameterDiscrete) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Value,3,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Switch)
 			{
-				MachineParameterSwitch switchParam = (MachineParameterSwitch) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Boolean,3,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Continuous)
 			{
-				MachineParameterContinuous continuousParam = (MachineParameterContinuous) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Value,4,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
 			else if(param.parameterType == ParameterType.Note)
 			{
-				MachineParameterNote noteParam = (MachineParameterNote) param;
 				PatternEditorColumn addedColumn = this.patternEditor.AddColumn(ColumnFormat.Note,7,new EditingTrack(trackDef,param,trackName,patternDef));
 				this.patternEditor.refreshColumn(addedColumn);
 			}
@@ -277,9 +269,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedMachine();
 		
-			if(!machineList.GetIter(out iter,path))
-			{}
-			else
+			if(machineList.GetIter(out iter,path))
 			{
 				item = ((MachineBase) machineList.GetValue(iter,1));
 			}
@@ -298,10 +288,7 @@ namespace Wavelet_Tracker
 			patternList.Clear();
 			
 			MachineBase selMachine = getSelectedMachineObj();
-			if(selMachine == null)
-			{
-			}
-			else
+			if(selMachine != null)
 			{
 				ArrayList patterns = App.shortcuts.getPatterns();
 			
@@ -339,9 +326,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedPattern();
 		
-			if(!this.patternList.GetIter(out iter,path))
-			{}
-			else
+			if(this.patternList.GetIter(out iter,path))
 			{
 				return ((CompositionNode) patternList.GetValue(iter,1));
 			}
@@ -366,11 +351,11 @@ namespace Wavelet_Tracker
 
 				MachineParameter[] parameters = machine.parameters;
 			
-				ArrayList parametersL = new ArrayList(parameters);
-				while(parametersL.Count > 0)
+				ArrayList remainingParameters = new ArrayList(parameters);
+				while(remainingParameters.Count > 0)
 				{
-					MachineParameter parameter = (MachineParameter) parametersL[0];
-					parametersL.RemoveAt(0);
+					MachineParameter parameter = (MachineParameter) remainingParameters[0];
+					remainingParameters.RemoveAt(0);
 					
 					if(parameter.parameterGroup == 0)
 					{
@@ -379,16 +364,16 @@ namespace Wavelet_Tracker
 					string trackName = parameter.parameterName;
 					
 					int o = 0;
-					MachineParameter param2;
-					for(o = 0; o < parametersL.Count; o++)
+					MachineParameter otherParameter;
+					for(o = 0; o < remainingParameters.Count; o++)
 					{
-						param2 = (MachineParameter) parametersL[o];
-						if(!(param2.parameterGroup == parameter.parameterGroup))
+						otherParameter = (MachineParameter) remainingParameters[o];
+						if(otherParameter.parameterGroup != parameter.parameterGroup)
 						{
 							continue;
 						}
-						trackName = trackName + ", " + param2.parameterName;
-						parametersL.RemoveAt(o);
+						trackName = trackName + ", " + otherParameter.parameterName;
+						remainingParameters.RemoveAt(o);
 						o--;
 					}
 					trackList.AppendValues(trackName,new PatternTrackItem(trackName,parameter.parameterGroup));
@@ -417,9 +402,7 @@ namespace Wavelet_Tracker
 			Gtk.TreeIter iter;
 			Gtk.TreePath path = this.getSelectedTrack();
 		
-			if(!this.trackList.GetIter(out iter,path))
-			{}
-			else
+			if(this.trackList.GetIter(out iter,path))
 			{
 				return ((PatternTrackItem) trackList.GetValue(iter,1));
 			}
@@ -536,8 +519,8 @@ namespace Wavelet_Tracker
 				
 				return;
 			}
-			PatternTrackItem selInstrument = this.getSelectedTrackObj();
-			int groupNum = selInstrument.groupNum;
+			PatternTrackItem selTrackGroup = this.getSelectedTrackObj();
+			int groupNum = selTrackGroup.groupNum;
 			if(groupNum == 0){return;}
 			
 			if(this.getSelectedPattern() == null)
@@ -589,7 +572,7 @@ namespace Wavelet_Tracker
 			{
 				return;
 			}
-			string parameterName = ((PatternEditorColumn) this.patternEditor.GetCurrentColumn()).trackInfo.trackTarget.parameterName;
+			string parameterName = this.patternEditor.GetCurrentColumn().trackInfo.trackTarget.parameterName;
 			MachineParameterisedBase machine = (MachineParameterisedBase) this.getSelectedMachineObj();
 			MachineParameter[] parameters = machine.parameters;
 			
@@ -605,7 +588,7 @@ namespace Wavelet_Tracker
 					if(!App.window.showQuestion("Are you sure you want to remove the track under the cursor?","Confirmation"))
 					{return;}
 					
-					string trackName = ((PatternEditorColumn) patternEditor.GetCurrentColumn()).trackInfo.trackName;
+					string trackName = patternEditor.GetCurrentColumn().trackInfo.trackName;
 					
 					CompositionNode trackHolder = this.getSelectedPatternObj();
 					
@@ -643,17 +626,17 @@ namespace Wavelet_Tracker
 				}
 			}
 			
-			int commandI = 0;
+			int commandValue = 0;
 			if(e.newValue is NoteEvent)
-			{commandI = ((NoteEvent) e.newValue).note;}
+			{commandValue = ((NoteEvent) e.newValue).note;}
 			else
-			{commandI = ((int) e.newValue);}
+			{commandValue = ((int) e.newValue);}
 			
-			if(commandI < 0)
+			if(commandValue < 0)
 			{
-				if(commandI == (-1))
+				if(commandValue == PatternEditor.VALUE_EMPTY)
 				{}
-				else if(commandI == (-2))
+				else if(commandValue == PatternEditor.VALUE_BACKSPACE)
 				{
 					for(int x = 0; x < commands.Count; x++)
 					{
@@ -668,7 +651,7 @@ namespace Wavelet_Tracker
 						}
 					}
 				}
-				else if(commandI == (-3))
+				else if(commandValue == PatternEditor.VALUE_INSERT)
 				{
 					int patternLength = (int) e.targetTrack.patternDef.getAttribute("Pattern Length");
 
@@ -694,12 +677,12 @@ namespace Wavelet_Tracker
 						}
 					}
 				}
-				else if(commandI == (-4))
+				else if(commandValue == PatternEditor.VALUE_OFF)
 				{
 					CompositionNode note = new CompositionNode("Command");
 					note.setAttribute("Index",e.yPos);
 					note.setAttribute("Parameter",param.parameterName);
-					note.setAttribute("Value",commandI);
+					note.setAttribute("Value",commandValue);
 					note.setAttribute("Note Finetune",((NoteEvent) e.newValue).fineTune);
 					target.addChild(note);
 				}
@@ -730,7 +713,7 @@ namespace Wavelet_Tracker
 				}
 				else if(e.colFormat == ColumnFormat.Note)
 				{
-					command.setAttribute("Value",commandI);
+					command.setAttribute("Value",commandValue);
 					command.setAttribute("Note Finetune",((NoteEvent) e.newValue).fineTune);
 				}
 				else
