@@ -108,11 +108,11 @@ namespace Wavelet_Tracker
 			{
 				if(mpc.parameter.parameterType == ParameterType.Discrete)
 				{
-					if(mpc.parameter.parameterGroup == 0) {this.iFace.GlobalParameters[mpc.parameter.buzzParam] = (byte)mpc.newValue;}
+					if(mpc.parameter.parameterGroup == ParameterGroup.Global) {this.iFace.GlobalParameters[mpc.parameter.buzzParam] = (byte)mpc.newValue;}
 				}
 				if(mpc.parameter.parameterType == ParameterType.Continuous)
 				{
-					if(mpc.parameter.parameterGroup == 0) 
+					if(mpc.parameter.parameterGroup == ParameterGroup.Global) 
 					{
 						try {this.iFace.GlobalParameters[mpc.parameter.buzzParam] = (ushort)((double)mpc.newValue * mpc.parameter.buzzMax);}
 						catch(Exception) {};

@@ -643,7 +643,7 @@ namespace Wavelet_Tracker
                 }
                 CompositionNode patternTrack = new CompositionNode("Pattern Track");
                 patternTrack.setAttribute("GroupNum", param.parameterGroup);
-                if (param.parameterGroup == 0)
+                if (param.parameterGroup == ParameterGroup.Global)
                     patternTrack.setAttribute("TrackName", "Global");
                 else
                     patternTrack.setAttribute("TrackName", "Track #1");

@@ -6,6 +6,6 @@ namespace Wavelet_Tracker
 	/// </summary>
 	public static class ParameterGroup
 	{
-		public const int Note = 0;
+		public const int Global = 0;
 	}
 }

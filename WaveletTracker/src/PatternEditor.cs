@@ -1384,7 +1384,7 @@ namespace Wavelet_Tracker {
 			int trackIndex = this.getColumnFromMouseCursor(ContextMenu.mouseX, out curCol, out curDigit);
 			PatternEditorColumn column = (PatternEditorColumn) columns[trackIndex];
 			EditingTrack track = column.trackInfo;
-			if (track.trackTarget.parameterGroup == ParameterGroup.Note)
+			if (track.trackTarget.parameterGroup == ParameterGroup.Global)
 				return;
 			RenameSomethingDialog dialog = new RenameSomethingDialog("Track", track.trackName);
 			dialog.Destroy();
@@ -1405,7 +1405,7 @@ namespace Wavelet_Tracker {
 			int trackIndex = this.getColumnFromMouseCursor(ContextMenu.mouseX, out curCol, out curDigit);
 			PatternEditorColumn column = (PatternEditorColumn) columns[trackIndex];
 			EditingTrack track = column.trackInfo;
-			if (track.trackTarget.parameterGroup == ParameterGroup.Note)
+			if (track.trackTarget.parameterGroup == ParameterGroup.Global)
 				return;
 			if (App.window.showQuestion("Are you sure you want to delete the track '" + track.trackTarget.parameterName + " : " + track.trackName + "'?", "Confirm deletion")) {
 				track.patternDef.removeChild(track.trackRoot);

@@ -357,7 +357,7 @@ namespace Wavelet_Tracker
 					MachineParameter parameter = (MachineParameter) remainingParameters[0];
 					remainingParameters.RemoveAt(0);
 					
-					if(parameter.parameterGroup == 0)
+					if(parameter.parameterGroup == ParameterGroup.Global)
 					{
 						continue;
 					}
