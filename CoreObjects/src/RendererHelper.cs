@@ -37,7 +37,7 @@ namespace Wavelet_Tracker {
 		/// <summary>
 		/// This should be called by any RHelper object whenever its parent machine object initialises itself.
 		/// </summary>
-		/// <param name="sRate"></param>
+		/// <param name="soundcard"></param>
 		public void initialise(SoundPortal soundcard) {
 			initialise(soundcard.sampleRate);
 		}
@@ -77,7 +77,7 @@ namespace Wavelet_Tracker {
 					    WaveletEvent w = (WaveletEvent)se;
 
                         if (w.frequency > 16 && w.frequency < nyquistLimit && w.amplitude > volThreshold)
-						    render(startTime, endTime, (WaveletEvent)se, output.buffer, output.bufferLength);
+						    render(startTime, endTime, w, output.buffer, output.bufferLength);
 				    }
 
 				    if (se.eventType == EventType.AUDIO_PCM) {
@@ -109,7 +109,7 @@ namespace Wavelet_Tracker {
 			double positionStart = 0, positionEnd = p.bufferLength;
 			long duration = p.endTime - p.startTime;
 
-			positionStep = (double)positionEnd / duration;
+			positionStep = positionEnd / duration;
 
 			// Find START FRAME and POSITION START (or END FRAME and POSITION END).
 			// Check the start time of the PCMEvent before everything.
@@ -185,18 +185,18 @@ namespace Wavelet_Tracker {
 
 			// Calculate wave positions
 			double positionStep = (double)w.frequency / sampleRate;
-			double positionStartDouble = (double)w.phase / (Math.PI * 2.0);
+			double phaseOffset = (double)w.phase / (Math.PI * 2.0);
 
 			double positionStart = (bufferStart / tableRes) - 0.5;
 			positionStart *= w.length;
-			positionStart += positionStartDouble;
+			positionStart += phaseOffset;
 
 			positionStep *= tableRes;
 			int waveStart = (int)(positionStart * tableRes);
 			// Because in trigonometry pos is always +if(n), then just modulo the buffer with resoultion many times.
 			while (waveStart < 0) waveStart += tableRes;
 
-			float volume = (float)w.amplitude;
+			float volume = w.amplitude;
 
 			// Pan amounts
 			float leftPan = 1.0f;
