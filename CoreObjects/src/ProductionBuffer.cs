@@ -44,7 +44,7 @@ namespace Wavelet_Tracker
 
         #region Circular Queues
         #region Rendering Queue
-        public void createRenderBuffers(int numBuffers, int BUFFERSIZE)
+        public void createRenderBuffers(int numBuffers, int bufferSize)
         {
             this.numBuffers = numBuffers;
             bufferGap = numBuffers - 1; //By the time SoundFlow has run for numBuffers, an old enough buffer is dead to the audio.
@@ -57,8 +57,7 @@ namespace Wavelet_Tracker
             workBuffers = new WorkBuffer[numBuffers];
             for (int i = 0; i < numBuffers; i++)
             {
-                WorkBuffer ob = new WorkBuffer(BUFFERSIZE);
-                workBuffers[i] = ob;
+                workBuffers[i] = new WorkBuffer(bufferSize);
             }
         }
 
@@ -79,8 +78,7 @@ namespace Wavelet_Tracker
             eventBuffers = new SoundBuffer[numBuffers];
             for (int i = 0; i < numBuffers; i++)
             {
-                SoundBuffer ob = new SoundBuffer();
-                eventBuffers[i] = ob;
+                eventBuffers[i] = new SoundBuffer();
             }
         }
 
