@@ -43,34 +43,32 @@ namespace Wavelet_Tracker
             float volStampL = 0f;
 			float volStampR = 0f;
 			for (int i=0; i<bufferLength; i++) {
-				float tVal = buffer[0,i];
-				float tVal2 = buffer[1,i];
-				volStampL += tVal*tVal;		// calculate RMS volume from the left...
-				volStampR += tVal2*tVal2;	// and right channels
-				tVal = buffer[2,i];
-				tVal2 = buffer[3,i];
-				volStampL += tVal*tVal;		// calculate RMS volume from the left...
-				volStampR += tVal2*tVal2;	// and right channels
-				tVal = buffer[4,i];
-				tVal2 = buffer[5,i];
-				volStampL += tVal*tVal;		// calculate RMS volume from the left...
-				volStampR += tVal2*tVal2;	// and right channels
-				tVal = buffer[6,i];
-				tVal2 = buffer[7,i];
-				volStampL += tVal*tVal;		// calculate RMS volume from the left...
-				volStampR += tVal2*tVal2;	// and right channels
+				float left = buffer[0,i];
+				float right = buffer[1,i];
+				volStampL += left*left;		// calculate RMS volume from the left...
+				volStampR += right*right;	// and right channels
+				left = buffer[2,i];
+				right = buffer[3,i];
+				volStampL += left*left;		// calculate RMS volume from the left...
+				volStampR += right*right;	// and right channels
+				left = buffer[4,i];
+				right = buffer[5,i];
+				volStampL += left*left;		// calculate RMS volume from the left...
+				volStampR += right*right;	// and right channels
+				left = buffer[6,i];
+				right = buffer[7,i];
+				volStampL += left*left;		// calculate RMS volume from the left...
+				volStampR += right*right;	// and right channels
 			}
 			volStampL += volStampR;
 			volStampL /= bufferLength;
 			volStamp = (float)Math.Sqrt(volStampL);
 		}
 
-		internal void adjustVolume(float p) {
+		internal void adjustVolume(float volume) {
 			for (int t=0; t<bufferLength; t++) {
-				for (int cInd=0; cInd<8; cInd++) {
-					float val = buffer[cInd, t];
-					val *= p;
-					buffer[cInd, t] = val;
+				for (int channel=0; channel<8; channel++) {
+					buffer[channel, t] *= volume;
 				}
 			}
 		}
