@@ -59,22 +59,22 @@ namespace Wavelet_Tracker
 
             List<SoundEvent> ampChunk = envelope.getSampleEvents(reallyStart, reallyEnd);
 
-                PCMEvent eeee = (PCMEvent)waveBufList[0];
+                PCMEvent wave = (PCMEvent)waveBufList[0];
                 PCMEvent amps = (PCMEvent)ampChunk[0];
 
-                float*[] waveBuf = eeee.data;
+                float*[] waveBuf = wave.data;
                 float*[] ampBuf = amps.data;
 
                 // multiply each sample event in waveBuf by the amp coefficient from ampBuf
                 // that is closest to it
-                double sampleRatio = (double)eeee.bufferLength / (double)amps.bufferLength;
-                for (int j = 0; j < eeee.bufferLength; j++)
+                double sampleRatio = (double)wave.bufferLength / (double)amps.bufferLength;
+                for (int j = 0; j < wave.bufferLength; j++)
                 {
                     *(waveBuf[0] + j) *= ampBuf[0][(int)(j / sampleRatio)] * amp;
                 }
 
-                eeee.startTime = start + playPos;
-                eeee.endTime = start + reallyEnd;
+                wave.startTime = start + playPos;
+                wave.endTime = start + reallyEnd;
 
             playPos = reallyEnd;
             return waveBufList;
