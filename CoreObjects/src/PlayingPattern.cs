@@ -37,8 +37,8 @@ namespace Wavelet_Tracker
 				while (events.Count > 0) {
 					SoundEvent e = (SoundEvent)events.Dequeue();
 					if (e.eventType == EventType.COMMAND_TICK) {
-						TickCommand ee = (TickCommand)e;
-						ee.intervalOffset += productionIntervalOffset;
+						TickCommand tick = (TickCommand)e;
+						tick.intervalOffset += productionIntervalOffset;
 					}
 					alteredQ.Enqueue(e);
 				}
