@@ -42,22 +42,22 @@ namespace Wavelet_Tracker {
 
 			// Second run through the list inserting null command commands for blank spaces
 			long lastTime = 0;
-			TimeSlicedEvent tieOut = null;
+			TimeSlicedEvent sliced = null;
 			long diff = 0;
 			for (int i = 0; i < inputList.Count; i++) {
-				tieOut = (TimeSlicedEvent) inputList[i];
-				if (tieOut.evt.eventType == EventType.COMMAND_TICK || tieOut.evt.eventType == EventType.COMMAND_SPECIAL) {
-					diff = ((PatternEvent) tieOut.evt).intervalOffset - lastTime;
+				sliced = (TimeSlicedEvent) inputList[i];
+				if (sliced.evt.eventType == EventType.COMMAND_TICK || sliced.evt.eventType == EventType.COMMAND_SPECIAL) {
+					diff = ((PatternEvent) sliced.evt).intervalOffset - lastTime;
 					if (diff > 0) inputList.Insert(i, new TimeSlicedEvent(null, new AudioCommand(lastTime, diff)));
 					lastTime += diff;
 				}
 			}
 			// And lastly tack something onto the end if there is room
 			if (inputList.Count > 0) {
-				tieOut = (TimeSlicedEvent) inputList[inputList.Count - 1];
-				if (tieOut.evt.eventType == EventType.COMMAND_TICK || tieOut.evt.eventType == EventType.COMMAND_SPECIAL) {
-					diff = interval - ((PatternEvent) tieOut.evt).intervalOffset;
-					if (diff > 0) inputList.Add(new TimeSlicedEvent(null, new AudioCommand(((PatternEvent) tieOut.evt).intervalOffset, diff)));
+				sliced = (TimeSlicedEvent) inputList[inputList.Count - 1];
+				if (sliced.evt.eventType == EventType.COMMAND_TICK || sliced.evt.eventType == EventType.COMMAND_SPECIAL) {
+					diff = interval - ((PatternEvent) sliced.evt).intervalOffset;
+					if (diff > 0) inputList.Add(new TimeSlicedEvent(null, new AudioCommand(((PatternEvent) sliced.evt).intervalOffset, diff)));
 				}
 			} else {
 				inputList.Add(new TimeSlicedEvent(null, new AudioCommand(0, interval)));
