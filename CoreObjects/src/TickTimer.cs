@@ -35,10 +35,10 @@ namespace Wavelet_Tracker
 			// if we're on a tick....
 			if (startTime == nextProducibleTickTime) {
 				lastProducedTickIndex++;
-				long value = 0L;
+				long length = 0L;
 				if (lastProducedTickIndex < tickTimes.Length-1) {
-					value = tickTimes[lastProducedTickIndex+1].time - tickTimes[lastProducedTickIndex].time;
-					requests.Enqueue(new TickCommand(tickTimes[lastProducedTickIndex].index, 4, value, startTime, (startTime - nextUnproducedRealTime)));
+					length = tickTimes[lastProducedTickIndex+1].time - tickTimes[lastProducedTickIndex].time;
+					requests.Enqueue(new TickCommand(tickTimes[lastProducedTickIndex].index, 4, length, startTime, (startTime - nextUnproducedRealTime)));
 				}
 				// recurse to the end of the interval
 				produceTicksRecursive(startTime, endTime, requests);
