@@ -21,9 +21,9 @@ namespace Wavelet_Tracker
             events.AddRange(list);
         }
 
-        public void addAllEvents(SoundBuffer list, bool remove)
+        public void addAllEvents(SoundBuffer source, bool remove)
         {
-            addAllEvents(list.getAllInternal(remove));
+            addAllEvents(source.getAllInternal(remove));
         }
 
         private List<SoundEvent> getAllInternal(bool remove)
