@@ -14,7 +14,7 @@ namespace Wavelet_Tracker {
 		~PCMEvent() {
 			if (dataAllocated) {
 				for (int i = 0; i < numChannels; i++) {
-					UnsafeMemAllocator.Allocator.retMemory((void*) data[i], bufferLength);
+					UnsafeMemAllocator.Allocator.retMemory(data[i], bufferLength);
 				}
 				System.Threading.Interlocked.Add(ref samplesAllocated, -numChannels * bufferLength);
 			}
@@ -29,7 +29,7 @@ namespace Wavelet_Tracker {
 			} else {
 				dataAllocated = false;
 				for (int i = 0; i < numChannels; i++) {
-					UnsafeMemAllocator.Allocator.retMemory((void*) data[i], bufferLength);
+					UnsafeMemAllocator.Allocator.retMemory(data[i], bufferLength);
 				}
 				System.Threading.Interlocked.Add(ref samplesAllocated, -numChannels * bufferLength);
 			}
